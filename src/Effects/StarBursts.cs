@@ -1,0 +1,55 @@
+using Explosive;
+using Microsoft.Xna.Framework;
+using System;
+namespace Explosive.Effects
+{
+    /// <summary>
+    /// Keeps firing random star rings near the centre every 0.15 s until maxTime runs out.
+    /// </summary>
+    public class StarBursts : Effect
+    {
+        private const float DeltaTimeMax = 0.15f;
+        private Stars.Theme theme;
+        private int countMin;
+        private int countMax;
+        private float time;
+        private float deltaTime;
+        public StarBursts(Game1 g, Vector2 centre, int countMin, int countMax, Stars.Theme theme, float maxTime) : base(g)
+        {
+            this.time = maxTime;
+            this.Centre = centre;
+            this.theme = theme;
+            this.countMin = countMin;
+            this.countMax = countMax;
+        }
+        public override void Update(float dt)
+        {
+            base.Update(dt);
+            this.time -= dt;
+            // Removal is requested but this call may still fire one last ring.
+            if (this.time <= 0f)
+            {
+                this.game.RemoveEffect(this);
+            }
+            // deltaTime starts at 0, so the first ring fires on the first update.
+            this.deltaTime -= dt;
+            if (this.deltaTime <= 0f)
+            {
+                this.deltaTime = 0.15f;
+                float num = 6f;
+                float num2 = 0f;
+                // Ring size is countMin plus Utils.Rnd(countMax - countMin).
+                int num3 = this.countMin + Utils.Rnd(this.countMax - this.countMin);
+                float num4 = 6.2831855f / (float)num3;
+                // Ring centre is jittered by up to ±3 units on each axis.
+                Vector2 centre = new Vector2(this.Centre.X + Utils.FRnd(num) - num / 2f, this.Centre.Y + Utils.FRnd(num) - num / 2f);
+                for (int i = 0; i < num3; i++)
+                {
+                    Vector2 direction = new Vector2((float)Math.Sin((double)num2), (float)Math.Cos((double)num2)) * 8f;
+                    num2 += num4;
+                    this.game.AddObject(new Stars.StarObject(this.game, Stars.Texture, centre, direction, 1f, this.theme));
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,107 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace Explosive.Monsters {
+  /// <summary>
+  /// Turret that moves horizontally, reversing at walls, and fires rockets straight up when the
+  /// player is above it.
+  /// </summary>
+  internal class MissileTurretMec : MonsterMec {
+    private const float ShootDelay = 2f;
+    private const float FireDistance = 14f;
+    private const float BasePhaseSpeed = 6.28318548f;
+    private float shootTime;
+    private Animation anim;
+    private float phase;
+    private float phaseSpeed;
+    private float baseY;
+    private float changeSpeedTime = 1f;
+    private Vector2 fireDirection = -Vector2.UnitY;
+    private Vector2 ShootPoint;
+    private Vector2 lastCentre;
+    private static Texture2D texture;
+    public override int DirectHitScore {
+      get {
+        return 1000;
+      }
+    }
+    public override int DirectKillScore {
+      get {
+        return 1000;
+      }
+    }
+    public override int SplashKillScore {
+      get {
+        return 1000;
+      }
+    }
+    public MissileTurretMec(Game1 g, Vector2 pos)
+      : base(g, pos) {
+      this.Centre = pos;
+      // Random first delay of 1 to 2 seconds.
+      this.shootTime = 1f + Utils.FRnd(1f);
+      this.Radius = 1f;
+      this.anim = new Animation(MissileTurretMec.texture, new Rectangle(0, 0, MissileTurretMec.texture.Height, MissileTurretMec.texture.Height), Animation.Flags.Loop);
+      this.anim.AddSimpleSequence(1, 0.1f);
+      this.SetMainAnimation(this.anim);
+      this.Health = 3;
+      this.MaxHealth = 3;
+      this.baseY = pos.Y;
+      this.phaseSpeed = Utils.GetRndVariant(6.28318548f, 0.5f);
+      Vector2 anchor = new Vector2(60f, 35f);
+      foreach (Animation.Frame frame in this.anim.frames) {
+        frame.SetAnchorPoint(anchor);
+      }
+      this.ShootPoint = this.Centre + new Vector2(0f, -0.375f);
+      this.SetEyes(1);
+      this.SetEyesScaleFactor(1.5f);
+    }
+    public override void Update(float dt) {
+      // Stored before the base update so the previous position is available this frame.
+      this.lastCentre = this.Centre;
+      base.Update(dt);
+      if (this.Dying) {
+        return;
+      }
+      this.Centre += this.Velocity * dt;
+      Vector2 vector2 = new Vector2(this.Centre.X, this.baseY);
+      // Wall probe runs at baseY one radius ahead in the direction of travel; with zero horizontal
+      // velocity the segment has no length.
+      if (this.al.Map.CheckSegment(vector2, vector2 + Vector2.UnitX * this.Radius * Math.Sign(this.Velocity.X))) {
+        this.Velocity = -this.Velocity;
+      }
+      this.shootTime -= dt;
+      if (this.shootTime <= 0f) {
+        this.Shoot();
+      }
+      this.FlipSprite(this.al.Player.Centre.X < this.Centre.X);
+    }
+    private void UpdateRotation(float dt) {
+    }
+    private void Shoot() {
+      Vector2 vector2 = this.al.Player.Centre - this.Centre;
+      float num1 = this.Centre.Y - this.al.Player.Centre.Y;
+      Vector2 vector1 = Vector2.UnitX;
+      if (vector2.Length() > 0f) {
+        vector1 = Vector2.Normalize(vector2);
+      }
+      // Holds fire, retrying in 1 second, if the player is more than 14 units above, not steeply
+      // above (normalized Y above -0.4), the 2 units above the muzzle are blocked, or the turret
+      // is off screen.
+      if (num1 > 14f || vector1.Y > -0.4f || this.al.Map.CheckSegment(this.Centre, this.Centre + this.fireDirection * 2f) || !this.al.Map.IsInView(this.Centre)) {
+        this.shootTime = 1f;
+      } else {
+        // Rockets always go in fireDirection (up), not toward the player; ShootPoint was fixed at
+        // spawn and is not updated as the turret moves.
+        this.al.AddObject(new Boss3.Rocket(this.al, this.ShootPoint, this.fireDirection));
+        this.shootTime = 2f;
+      }
+    }
+    public static void Load(ContentManager content) {
+      MissileTurretMec.texture = content.Load<Texture2D>("Images/Monsters/MissileTurretMec");
+    }
+  }
+}
