@@ -24,6 +24,27 @@ namespace Explosive
             PlayerEyesAnchor    = 1 << 1,
             MobEyesAnchor       = 1 << 2,
             TopLeftRelative     = 1 << 3,
+
+            None                = 0,
+            DefaultFlags        = Loop | PlayerEyesAnchor,
+            MainFramesAnchor    = TopLeftRelative,
+            RelativeFrame       = TopLeftRelative,
+            MobFace             = MobEyesAnchor,
+            PixelAnchor         = MobEyesAnchor,
+            HotSpotAnchor       = MobEyesAnchor,
+            LoopBack            = Loop,
+            FlipHorizontal      = 1 << 4,
+            Symmetric           = 1 << 5,
+            Initialized         = 1 << 6,
+            Mirrored            = 1 << 7,
+            Front               = 1 << 8,
+            Random              = 1 << 9,
+            Bounce              = 1 << 10,
+            YoYo                = 1 << 11,
+            PlaySpeed           = 1 << 12,
+            Idempotent          = 1 << 13,
+            Own                 = 1 << 14,
+            Center              = 1 << 15,
         }
 
         public class Frame
@@ -107,6 +128,14 @@ namespace Explosive
             // Simple frames continue rightwards from the reference rectangle's X.
             _currentX = refRect.X;
         }
+
+        public Animation(Texture2D tex, Rectangle refRect)
+            : this(tex, refRect, Flags.None)
+        { }
+
+        public Animation(Animation from)
+            : this(from, Flags.None)
+        { }
 
         public Animation(Animation from, Flags fl)
         {

@@ -186,7 +186,7 @@ namespace Explosive
             float proportion;
 
 
-            if (player.bombSet != Player.BombType.NormalBomb)
+            if (player.bombSet != Player.BombType.Bomb)
             {
 
                 t = blueBomb;

@@ -5,13 +5,13 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 using System;
 using System.Linq;
 using Microsoft.Xna.Framework.Input.Touch;
 using Explosive.Monsters;
 using Explosive.Effects;
+using Effect = Explosive.Effects.Effect;
 
 namespace Explosive
 {
@@ -235,7 +235,7 @@ namespace Explosive
 
             if (Linked)
             {
-                Centre = game.Player.GetCarriedObjectCentre(Centre);
+                Centre = al.Player.GetCarriedObjectCentre(Centre);
                 SetFlickering(0, 0);
                 velocity = Vector2.Zero;
                 // A carried bomb is guaranteed at least 5 seconds of idle time after it is
@@ -290,34 +290,34 @@ namespace Explosive
 					int count = Utils.Rnd(3, 8);
                     for (int i = 0; i < count; i++)
                     {
-                        game.AddEffect(new SmokePuff(game, SmokePuff.Kind.White, Centre + new Vector2(Utils.FRnd(-0.5f, 0.5f), Utils.FRnd(-0.5f, 0.5f))));
+                        al.AddEffect(new SmokePuff(al, SmokePuff.Kind.White, Centre + new Vector2(Utils.FRnd(-0.5f, 0.5f), Utils.FRnd(-0.5f, 0.5f))));
                     }
                     if (!DontShake)
                         shakeForce = 3.0f;
 				}
 				else
 				{
-					BigBombExplosion expl = new BigBombExplosion(game, this, Centre, ExplosionRadius, DamageLevel, hitMonster);
+					BigBombExplosion expl = new BigBombExplosion(al, this, Centre, ExplosionRadius, DamageLevel, hitMonster);
 					if (AllowCombos)
 					{
 						// Each combo condition that holds is added to the explosion; a bomb that
 						// was never touched, bounced or carried can earn several at once.
 						if (!_touched){
-							expl.SetNextCombo(new ComboNotifier(game, Centre, ComboNotifier.Type.FirstTouch));
+							expl.SetNextCombo(new ComboNotifier(al, Centre, ComboNotifier.Type.FirstTouch));
 						}
 						if (ChainReaction) {
-							expl.SetNextCombo(new ComboNotifier(game, Centre, ComboNotifier.Type.ChainReaction));
+							expl.SetNextCombo(new ComboNotifier(al, Centre, ComboNotifier.Type.ChainReaction));
 						}
 						if (!TouchedLevelWhenTriggered) {
-							expl.SetNextCombo(new ComboNotifier(game, Centre, ComboNotifier.Type.DirectHit));
+							expl.SetNextCombo(new ComboNotifier(al, Centre, ComboNotifier.Type.DirectHit));
 						}
 						if (!TouchedLevel) {
-							expl.SetNextCombo(new ComboNotifier(game, Centre, ComboNotifier.Type.OnTheFly));
+							expl.SetNextCombo(new ComboNotifier(al, Centre, ComboNotifier.Type.OnTheFly));
 						}
 					}
-					game.AddObject(expl);
+					al.AddObject(expl);
 
-					Rectangle viewport = game.graphics.GraphicsDevice.Viewport.Bounds;
+					Rectangle viewport = al.graphics.GraphicsDevice.Viewport.Bounds;
 
 					/* 
 					 * Calculate new shake force
@@ -332,28 +332,28 @@ namespace Explosive
 
 				Vector2 shakeVec = new Vector2(0, 0.05f * shakeForce);
 
-				game.Map.Shake(shakeVec, 0.2f*shakeForce);
+				al.Map.Shake(shakeVec, 0.2f*shakeForce);
 
                 // Returning here skips the collision sweep, because the object is already removed.
-                game.RemoveObject(this);
+                al.RemoveObject(this);
 
                 if (marker != null)
-                    game.RemoveEffect(marker);
+                    al.RemoveEffect(marker);
 
                 if (KeepOnScreen)
-                    game.Map.RemoveRelevantObject(this);
+                    al.Map.RemoveRelevantObject(this);
 
                 return;
             }
-			else if (triggered && Vector2.Distance(game.Map.exitPosition, Centre) < Radius + 0.5f && game.Map.gameMaster is GameSweep) {
-				Centre = game.Map.exitPosition;
+			else if (triggered && Vector2.Distance(al.Map.exitPosition, Centre) < Radius + 0.5f && al.Map.gameMaster is GameSweep) {
+				Centre = al.Map.exitPosition;
 				Explode();
 				if (_touched) {
-					game.AddObject(new RedDiamond(game, Centre, new Vector2(Utils.FRnd(-10, 10), Utils.GetRndVariant(24, 0.1f))));
+					al.AddObject(new RedDiamond(al, Centre, new Vector2(Utils.FRnd(-10, 10), Utils.GetRndVariant(24, 0.1f))));
 				} else {
-					game.AddObject(new BlueDiamond(game, Centre, new Vector2(Utils.FRnd(-10, 10), Utils.GetRndVariant(24, 0.1f))));
+					al.AddObject(new BlueDiamond(al, Centre, new Vector2(Utils.FRnd(-10, 10), Utils.GetRndVariant(24, 0.1f))));
 				}
-				game.PlaySound("diamond_pop");
+				al.PlaySound("diamond_pop");
 			}
 
             {
@@ -368,7 +368,7 @@ namespace Explosive
 
                 // Swept test from last frame's centre to the new one, so fast bombs cannot tunnel
                 // through thin walls.
-                if (game.Map.CheckSegmentSwept(oldPt, Centre, Radius, ref coll, ref normal, ref travelfactor))
+                if (al.Map.CheckSegmentSwept(oldPt, Centre, Radius, ref coll, ref normal, ref travelfactor))
                 {
                     // Pushes the bomb slightly off the surface so the next sweep does not start
                     // inside the wall.
@@ -421,11 +421,11 @@ namespace Explosive
                         }
 
 					    if (bounceSound == 3)
-						    game.PlaySound("Boing");
+						    al.PlaySound("Boing");
 					    else if (bounceSound == 2)
-                            game.PlaySound("BoingMid");
+                            al.PlaySound("BoingMid");
 					    else if (bounceSound == 1)
-	                        game.PlaySound("BoingLo");
+	                        al.PlaySound("BoingLo");
                     }
 				}
             }
@@ -470,7 +470,7 @@ namespace Explosive
 		private void Defuse()
         {
 			if (marker != null)
-				game.RemoveEffect(marker);
+				al.RemoveEffect(marker);
 			marker = null;
 
             SetAnimation("spikes", spikesOff);
@@ -480,7 +480,7 @@ namespace Explosive
             spikesOff.RotationSpeed = 0f;
 
 			if(KeepOnScreen)
-                game.Map.RemoveRelevantObject(this);
+                al.Map.RemoveRelevantObject(this);
 
 			triggered = false;
 		}
@@ -510,12 +510,12 @@ namespace Explosive
             SetAnimation("spikes", spikes);
 
 			if (!DontShowMarker) {
-				marker = new Marker(game, this);
-				game.AddEffect(marker);
+				marker = new Marker(al, this);
+				al.AddEffect(marker);
 			}
 
 			if(KeepOnScreen)
-				game.Map.AddRelevantObject(this);
+				al.Map.AddRelevantObject(this);
 
 			// we shouldn't stop until determender shows up
 			// we've given IdleTime bigger than yet existed that this
@@ -531,7 +531,7 @@ namespace Explosive
 			if (triggerer == null)
 				HasToSpawnGems = false;
 
-            game.AddEffect(trailEffect);
+            al.AddEffect(trailEffect);
 		}
 
         public void FakeTrigger()

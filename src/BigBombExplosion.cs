@@ -33,7 +33,7 @@ namespace Explosive {
 
         private bool ballsFired = false;
 
-        public BigBombExplosion(Game1 g, GameObject bomb, Vector2 origin, float rad, int damage, Monsters.Monster hit)
+        public BigBombExplosion(Game1 g, GameObject bomb, Vector2 origin, float rad, int damage = 0, Monsters.Monster hit = null)
             : base(g, bomb, origin, rad, damage, hit) {
             explSnd.Add(al.soundBank.GetCue("bomb1"));
 
@@ -88,16 +88,7 @@ namespace Explosive {
             if (hitMonstersCount < 1) return;
 
             //the more monsters hit, the more gems fly towards the player!
-            int count = 1;
-            if (hitMonstersCount > 1) {
-                // Gems grow as n*n - n + 2, e.g. 2 monsters give 4, 3 give 8, 4 give 14.
-                count = hitMonstersCount * hitMonstersCount - hitMonstersCount + 2;
-            }
-            // The fan widens by PI/12 per extra gem and is capped at PI/2 from 7 gems on.
-            double fstep = Math.PI / 12 * (count - 1); //spread them in a wide fan of spawn directions
-            if (fstep > Math.PI / 2)
-                fstep = Math.PI / 2;
-            al.bonusManager.SpawnGems(Centre, count, fstep);
+            al.bonusManager.SpawnGems(Centre, BonusManager.GetMultiKillCount(hitMonstersCount));
 
             //spawn a perk?
             float r = Utils.FRnd();

@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 
 using Explosive.Effects;
+using Effect = Explosive.Effects.Effect;
 
 
 namespace Explosive {
@@ -58,7 +59,7 @@ namespace Explosive {
         /// <summary>
         /// The type picks the texture, the gem multiplier and the sparkle colour.
         /// </summary>
-        public ComboNotifier(Game1 g, Vector2 pos, Type type, int gemsCount) : base(g)
+        public ComboNotifier(Game1 g, Vector2 pos, Type type, int gemsCount = 0) : base(g)
         {
             Centre = pos;
             spawnPoint = pos;
@@ -98,35 +99,9 @@ namespace Explosive {
             texRect = new Rectangle(0, 0, texture.Width, texture.Height);
         }
 
-        /// <summary>
-        /// t of 0 spawns red diamonds and any other value blue ones. The count spreads the gems
-        /// over a 90 degree fan.
-        /// </summary>
         private void SpawnSpecialGem(int t, Vector2 position, int count)
         {
-            // The free-position lookup runs twice, in case the first result still sits too close
-            // to solid map.
-            position = game.Map.GetFreePosition(position, 0.6f);
-            position = game.Map.GetFreePosition(position, 0.6f);
-            double angleRange = System.Math.PI / 2;
-            for (int i = 0; i < count; i++)
-            {
-                // With several gems the angles are evenly spaced from -45 to +45 degrees; for 3
-                // gems that is -45, 0 and 45. A single gem gets a random angle within ±9 degrees.
-                double angle = (count > 1)?(0f - angleRange / 2) + (double)i / (count - 1) * angleRange : 0f + Utils.FRnd((float)-angleRange / 10, (float)angleRange / 10);
-                // Speed is 16.8 with a random variation of about 10%.
-                float speed = Utils.GetRndVariant(24.0f * 0.7f, 0.1f);
-                SpecialGem gem;
-                if (t == 0)
-                {
-                    gem = new RedDiamond(game, position, new Vector2((float)System.Math.Sin(angle), (float)System.Math.Cos(angle)) * speed);
-                }
-                else
-                {
-                    gem = new BlueDiamond(game, position, new Vector2((float)System.Math.Sin(angle), (float)System.Math.Cos(angle)) * speed);
-                }
-                game.AddObject(gem);
-            }
+            game.bonusManager.SpawnSpecialGem(t, position, count);
         }
 
         public static void Load(ContentManager content)

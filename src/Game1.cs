@@ -45,7 +45,6 @@ namespace Explosive
 
         public BasicEffect basicEffect;
 
-        private string[] nextMap = TestMaps.UpAndDown;
 
         private List<GameObject> objectsToRemove = new List<GameObject>();
         private List<GameObject> objectsToAdd = new List<GameObject>();
@@ -566,7 +565,9 @@ namespace Explosive
                     GamePadState gamepadState = GamePad.GetState(ControllerIndex);
                     if (gamepadState.IsButtonDown(Buttons.A))
                     {
-                        Guide.ShowMarketplace(ControllerIndex);
+                        // Without a signed-in profile the marketplace refuses, so sign-in is shown.
+                        try { Guide.ShowMarketplace(ControllerIndex); }
+                        catch (GamerPrivilegeException) { Guide.ShowSignIn(1, true); }
                     }
                     gamepadState = GamePad.GetState(ControllerIndex);
                     if (gamepadState.IsButtonDown(Buttons.B))
@@ -595,6 +596,15 @@ namespace Explosive
             //Testing for Slomon...
             if (KeyPressedOnce(Keys.Q))
                 slomoMode = !slomoMode;
+
+            if (KeyPressedOnce(Keys.E) && gamePhase is PlayPhase && mapEditorPoly != null)
+            {
+                editorActive = !editorActive;
+                if (editorActive)
+                    mapEditorPoly.BeginEdit();
+                else
+                    mapEditorPoly.EndEdit();
+            }
 
             bool noUpdate = false;
 

@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Explosive.Monsters;
 using Microsoft.Xna.Framework.Input;
-using Explosive.Powerups;
 
 
 namespace Explosive

@@ -4,8 +4,8 @@ using Explosive.Effects;
 using Microsoft.Xna.Framework.Input;
 using System;
 using Explosive.Monsters;
-using Explosive.Monsters.Boss3;
-using Explosive.Monsters.RedDrake;
+using static Explosive.Monsters.Boss3;
+using static Explosive.Monsters.RedDrake;
 
 
 namespace Explosive

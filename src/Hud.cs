@@ -239,8 +239,8 @@ namespace Explosive
 		/// </summary>
 		static Vector3 MakePoint(float X, float Y)
 		{
-			int resX = Video.ScreenWidth;
-			int resY = Video.ScreenHeight;
+			int resX = (int)Video.ScreenWidth;
+			int resY = (int)Video.ScreenHeight;
 			
 			float demX = resX*0.5f;
 			float demY = resY*0.5f;

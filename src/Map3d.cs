@@ -1293,17 +1293,16 @@ technique Face
             {
                 foreach (Vector2 p in elem.Points)
                 {
-                    // The else-if means a point that moves one bound cannot move the opposite one.
-                    // That holds once the bounds are ordered, but the initial sentinels have left
-                    // above right, so the first point only sets leftBound and bottomBound.
+                    // Each bound is tested on its own: the initial sentinels have left above right,
+                    // so the first point must set both bounds of each axis.
                     if (p.X < leftBound)
                         leftBound = p.X;
-                    else if (p.X > rightBound)
+                    if (p.X > rightBound)
                         rightBound = p.X;
 
                     if (p.Y < bottomBound)
                         bottomBound = p.Y;
-                    else if (p.Y > topBound)
+                    if (p.Y > topBound)
                         topBound = p.Y;
                 }
             }

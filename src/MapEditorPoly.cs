@@ -1016,13 +1016,13 @@ namespace Explosive
 
 				foreach(Element e in map.elements)
 				{
-					foreach(Vector2 p in e.Points)
+					foreach(Vector2 point in e.Points)
 					{
-						float d = Vector2.Distance(pt, p);
+						float d = Vector2.Distance(pt, point);
 						if(d < mind)
 						{
 							mind = d;
-							curp = p;
+							curp = point;
 						}
 					}
 				}

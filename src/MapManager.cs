@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using Microsoft.Xna.Framework.Media;
+using Microsoft.Xna.Framework.GamerServices;
 
 namespace Explosive
 {
@@ -234,7 +235,7 @@ namespace Explosive
                 if (StartingTier == 1)
                 {
                     currentLevel = 1;
-                    return levelsList[0];
+                    return currentMapFile = levelsList[0];
                 }
                 else
                 {
@@ -250,7 +251,7 @@ namespace Explosive
                             TierCount++;
                         currentLevel++;
                     }
-                    return levelsList[currentLevel++];
+                    return currentMapFile = levelsList[currentLevel++];
                 }
             }
             // или то, что просит GamePhase 
@@ -270,7 +271,7 @@ namespace Explosive
         /// <returns></returns>
         private String MakeMapFileName(String name)
         {
-            return "Content\\Levels\\" + name + ".lvl";
+            return System.IO.Path.Combine(AppContext.BaseDirectory, "Content", "Levels", name + ".lvl");
         }
 
         /// <summary>
@@ -360,6 +361,9 @@ namespace Explosive
             {
                 Player player = game.Player;
                 LoadMap(levelName);
+                // A trial run stops at the first boss: its arena shows, paused under the trial panel.
+                if (levelName == "boss_1" && Guide.IsTrialMode)
+                    game.TrialLimitReached = true;
                 // A boss level refills the player's health; an ordinary level restores one point.
                 if (player != null && player.health < player.maxHealth)
                 {

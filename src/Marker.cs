@@ -4,10 +4,10 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 using System;
 using Explosive.Effects;
+using Effect = Explosive.Effects.Effect;
 
 namespace Explosive
 {

@@ -41,6 +41,7 @@ namespace Explosive
             // The game starts here in the constructor, using the controller chosen on the title
             // screen.
             game.StartGame(null, new Player(game,game.ControllerIndex), true);
+            game.Player.startingLevel = game.mapManager.GetLevelString();
             game.ResetCounters();
         }
 

@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 
 using Explosive.Effects;
+using Effect = Explosive.Effects.Effect;
 
 
 namespace Explosive {

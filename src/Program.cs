@@ -10,6 +10,7 @@ namespace Explosive
     {
       using (Game1 game = new Game1())
       {
+        VirtualGamePad.Attach(game);
         game.Run();
       }
     }

@@ -22,7 +22,7 @@ namespace Explosive
         /// </summary>
         private bool firstUpdate = true;
 
-        public SmallExplosion(Game1 g, GameObject bomb, Vector2 origin, float rad, int damage, Explosive.Monsters.Monster hit)
+        public SmallExplosion(Game1 g, GameObject bomb, Vector2 origin, float rad, int damage, Explosive.Monsters.Monster hit = null)
             : base(g, bomb, origin, rad, damage, hit) {
                 explSnd.Add(al.soundBank.GetCue("BombExplosion"));
                 explSnd.Add(al.soundBank.GetCue("BombExplosion1"));

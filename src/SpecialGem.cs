@@ -10,6 +10,19 @@ using Explosive.Effects;
 namespace Explosive
 {
     /// <summary>
+    /// Special gem types for BonusManager.SpawnSpecialGem: 0 gives red diamonds, the others blue.
+    /// </summary>
+    static class GemBonus
+    {
+        public enum SpecialGem
+        {
+            Time = 0,
+            Flawless = 1,
+            SerialKiller = 2,
+        }
+    }
+
+    /// <summary>
     /// Gem worth fixed points times the player's multiplier; subclasses supply the points and
     /// texture.
     /// </summary>

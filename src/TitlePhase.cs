@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Vector2f = Microsoft.Xna.Framework.Vector2;
-using Resolution = Explosive.Video.Resolution;
 using Microsoft.Xna.Framework.Media;
 using Rectangle = Microsoft.Xna.Framework.Rectangle;
 using Color = Microsoft.Xna.Framework.Color;

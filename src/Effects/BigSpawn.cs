@@ -1,7 +1,7 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Explosive.Stars;
+using static Explosive.Effects.Stars;
 
 namespace Explosive.Effects
 {
@@ -9,7 +9,7 @@ namespace Explosive.Effects
 	/// Three-phase effect: rays grow inward to the centre, then shoot back out and fade, then a
 	/// bubble expands and fades; the effect removes itself when the bubble phase ends.
 	/// </summary>
-	class BigSpawn : Explosive.Effect
+	class BigSpawn : Explosive.Effects.Effect
 	{
 		Vector2[] rayPositions;
 		int raysCount;

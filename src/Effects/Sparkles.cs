@@ -1,7 +1,7 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Explosive.Stars;
+using static Explosive.Effects.Stars;
 using Microsoft.Xna.Framework.Content;
 
 namespace Explosive.Effects

@@ -135,7 +135,7 @@ namespace Explosive.Monsters {
                 CheckStruggle(dt, walk, 8);
             } else if (al.Map.IsInView(this.Centre, 1.2f)){
                 Vector2 stanceCentre = Vector2.Zero, stanceNormal = Vector2.Zero;
-                if (IsWalkable(Centre, Centre + am * Speed * dt, out stanceCentre, out stanceNormal)) {
+                if (IsWalkable(Centre, Centre + am * Speed * dt, ref stanceCentre, ref stanceNormal)) {
                     velocity = CalculateWalkVelocity(am, Speed, stanceNormal, SlopeEffectRatio);
                     Centre = stanceCentre;
                 } else {

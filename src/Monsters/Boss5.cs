@@ -118,7 +118,7 @@ namespace Explosive.Monsters
                     float scaleFactor = 1f + ((MaxFadingBlockTime - fadingBlockTime) / MaxFadingBlockTime) * 3f;
                     byte gradient = (byte)(255-alpha);
                     al.Map.DrawLine(pos, pos + new Vector2(0.001f, 0), blockWidth*scaleFactor, new Color(gradient,gradient,gradient,alpha));
-                    al.Map.DrawLine(pos, pos + new Vector2(0.001f, 0), (blockWidth * 0.8f)*scaleFactor, new Color (255,255,gradient,alpha));
+                    al.Map.DrawLine(pos, pos + new Vector2(0.001f, 0), (blockWidth * 0.8f)*scaleFactor, new Color (255,255,(int)gradient,alpha));
                 }
             }
         }

@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 
 using Explosive.Effects;
+using Effect = Explosive.Effects.Effect;
 
 namespace Explosive.Monsters
 {
@@ -41,6 +42,7 @@ namespace Explosive.Monsters
             anim.AddSimpleSequence(2, 0.1f);
 
             anim.RotationSpeed = 12;
+            SetMainAnimation(anim);
 
             s = _explTexture.Height;
 

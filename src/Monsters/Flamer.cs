@@ -59,11 +59,11 @@ namespace Explosive.Monsters {
       if (this.shootTime > 0f)
         this.shootTime -= dt;
       if (!this.flying && this.IsInHotSpot()) {
-        Vector2 overhang;
-        Vector2 collVec;
+        Vector2 overhang = Vector2.Zero;
+        Vector2 collVec = Vector2.Zero;
         // If the next step is not walkable the enemy turns around, and no shot is taken that
         // frame.
-        if (this.IsWalkable(this.Centre, this.Centre + this.am * this.Speed * dt, out overhang, out collVec)) {
+        if (this.IsWalkable(this.Centre, this.Centre + this.am * this.Speed * dt, ref overhang, ref collVec)) {
           this.traveled += Vector2.Distance(this.Centre, overhang);
           // A small flame is dropped every 0.4 units walked, raised 0.25 above the centre.
           if (this.traveled >= 0.4f) {

@@ -9,7 +9,7 @@ using Microsoft.Xna.Framework.Graphics;
 namespace Explosive.Monsters
 {
 	//*************************************************************************
-	class Mosquito : Explosive.Monster
+	class Mosquito : Explosive.Monsters.Monster
 	{
 		public const float MinAttackDelay = 1.00f;			// minimum time between a monster's attacks
 		public const float MaxAttackDelay = 2.50f;			// maximum time between a monster's attacks

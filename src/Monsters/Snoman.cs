@@ -6,6 +6,7 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 
 using Explosive.Effects;
+using Effect = Explosive.Effects.Effect;
 
 
 namespace Explosive.Monsters

@@ -121,7 +121,7 @@ namespace Explosive.Monsters
             // Starting lastCentre at the spawn point makes the first segment test cover only the
             // first frame's movement.
             lastCentre = Centre;
-            ApplyGravity();
+            ApplyGravity(true);
 
             Radius = 0.2f;
             RequestOnCollision = true;

@@ -1,7 +1,7 @@
 //-------------------------------------------------------------------------
 namespace Explosive.Monsters
 {
-	using Explosive.Monsters.Boss3;
+	using static Explosive.Monsters.Boss3;
 
     //-----------------------------------------------------
     //	Class StaticLoader

@@ -80,7 +80,7 @@ namespace Explosive.Monsters {
                 Vector2 stanceCentre = Vector2.Zero, stanceNormal = Vector2.Zero;
                 // Tests the step first; on success the monster snaps to the surface point found so
                 // it follows slopes.
-                if (IsWalkable(Centre, Centre + am * Speed * dt, out stanceCentre, out stanceNormal)) {
+                if (IsWalkable(Centre, Centre + am * Speed * dt, ref stanceCentre, ref stanceNormal)) {
                     velocity = CalculateWalkVelocity(am, Speed, stanceNormal, SlopeEffectRatio);
                     Centre = stanceCentre;
                 } else {

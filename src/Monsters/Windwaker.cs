@@ -146,14 +146,14 @@ namespace Explosive.Monsters {
         if (this.AbsDistanceX() >= 10f || this.DistanceY() >= 6f)
           this.vectors.Add(-Vector2.UnitY);
         while (!flag) {
-          Vector2 intersect;
-          Vector2 normal;
-          float l;
+          Vector2 intersect = Vector2.Zero;
+          Vector2 normal = Vector2.Zero;
+          float l = 0;
           Vector2 picked = this.PickRandom(this.vectors);
           Vector2 vector2 = this.cloud.Centre + picked * Utils.FRnd(2f, 4f);
           // The swept collision check uses radius 1; the endpoint is moved just off the hit
           // surface along its normal so the cloud stops short of it.
-          if (this.cloud.al.Map.CheckSegmentSwept(this.cloud.Centre, vector2, 1f, out intersect, out normal, out l))
+          if (this.cloud.al.Map.CheckSegmentSwept(this.cloud.Centre, vector2, 1f, ref intersect, ref normal, ref l))
             vector2 = intersect + normal * 1.0001f;
           this.pathLen = Vector2.Distance(vector2, this.cloud.Centre);
           this.direction = picked * 8f;

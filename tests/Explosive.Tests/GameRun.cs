@@ -1,0 +1,146 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Explosive.Tests
+{
+    /// <summary>
+    /// The game as Program.Main makes it (Game1 plus the gamepad stand-in), stepped frame by
+    /// frame: each frame pumps SDL's events into MonoGame, as its own run loop does, then runs
+    /// one Tick. Keys go in as SDL key events, pad buttons through the stand-in.
+    /// </summary>
+    public sealed class GameRun : IDisposable
+    {
+        public readonly Game1 Game;
+        public readonly VirtualGamePad Pad;
+        readonly MethodInfo pumpEvents;
+        readonly object platform;
+
+        public GameRun(bool paid = false)
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", StorageFolder);
+            Guide.IsTrialMode = !paid;
+            Game = new Game1();
+            Pad = VirtualGamePad.Attach(Game);
+            platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
+            pumpEvents = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);
+            Frames(1);
+        }
+
+        public object Phase
+        {
+            get { return typeof(Game1).GetField("gamePhase", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game); }
+        }
+
+        public static readonly string StorageFolder = Path.Combine(Path.GetTempPath(), "explosive-tests");
+
+        public void Frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                pumpEvents.Invoke(platform, null);
+                Game.RunOneFrame();
+            }
+        }
+
+        /// <summary>Steps until the condition holds; fails after maxFrames.</summary>
+        public void Until(Func<bool> condition, int maxFrames, string what)
+        {
+            for (int i = 0; i < maxFrames && !condition(); i++)
+                Frames(1);
+            Assert.True(condition(), "never happened: " + what);
+        }
+
+        public void Key(Keys key)
+        {
+            KeyDown(key);
+            Frames(2);
+            KeyUp(key);
+            Frames(2);
+        }
+
+        public void KeyDown(Keys key) { PushKey(0x300, key); }
+        public void KeyUp(Keys key) { PushKey(0x301, key); }
+
+        public void Press(Buttons buttons)
+        {
+            Pad.Hold(buttons, true);
+            Frames(2);
+            Pad.Hold(buttons, false);
+            Frames(2);
+        }
+
+        public static string Title(Menu menu)
+        {
+            return (string)typeof(Menu).GetField("title", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(menu);
+        }
+
+        public static System.Collections.Generic.List<string> Items(Menu menu)
+        {
+            return (System.Collections.Generic.List<string>)typeof(Menu).GetField("items", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(menu);
+        }
+
+        /// <summary>Moves the highlight to the named item of the open menu and selects it.</summary>
+        public void Choose(string item)
+        {
+            int index = Items(Game.CurrentMenu).IndexOf(item);
+            Assert.True(index >= 0, "no item " + item + " in " + Title(Game.CurrentMenu));
+            while (Game.CurrentMenu.HilitedItem < index)
+                Key(Keys.Down);
+            while (Game.CurrentMenu.HilitedItem > index)
+                Key(Keys.Up);
+            Key(Keys.Enter);
+        }
+
+        public void Dispose()
+        {
+            Guide.IsTrialMode = true;
+            Game.Dispose();
+        }
+
+        [StructLayout(LayoutKind.Explicit, Size = 56)]
+        struct KeyboardEvent
+        {
+            [FieldOffset(0)] public uint Type;
+            [FieldOffset(12)] public byte State;
+            [FieldOffset(20)] public int Sym;
+        }
+
+        [DllImport("libSDL2-2.0.so.0")]
+        static extern int SDL_PushEvent(ref KeyboardEvent e);
+
+        static void PushKey(uint type, Keys key)
+        {
+            var e = new KeyboardEvent { Type = type, State = (byte)(type == 0x300 ? 1 : 0), Sym = Sym(key) };
+            SDL_PushEvent(ref e);
+        }
+
+        // SDL key codes: letters and digits are their lower-case characters, the others fixed.
+        static int Sym(Keys key)
+        {
+            if (key >= Keys.A && key <= Keys.Z) return 'a' + (key - Keys.A);
+            if (key >= Keys.D0 && key <= Keys.D9) return '0' + (key - Keys.D0);
+            switch (key)
+            {
+                case Keys.Enter: return 13;
+                case Keys.Escape: return 27;
+                case Keys.Space: return 32;
+                case Keys.OemComma: return ',';
+                case Keys.OemPeriod: return '.';
+                case Keys.Right: return 0x4000004F;
+                case Keys.Left: return 0x40000050;
+                case Keys.Down: return 0x40000051;
+                case Keys.Up: return 0x40000052;
+                case Keys.LeftShift: return 0x400000E1;
+            }
+            throw new ArgumentException("no SDL key code for " + key);
+        }
+    }
+}
