@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -32,6 +33,8 @@ namespace Explosive.Tests
             platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
             pumpEvents = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);
             Frames(1);
+            Game.graphics.SynchronizeWithVerticalRetrace = false;
+            Game.graphics.ApplyChanges();
         }
 
         public object Phase
@@ -41,13 +44,34 @@ namespace Explosive.Tests
 
         public static readonly string StorageFolder = Path.Combine(Path.GetTempPath(), "explosive-tests");
 
+        /// <summary>
+        /// Each frame is one fixed 1/60 s step of game time, however long it takes to run: the
+        /// game's clock is told that exactly one step is due.
+        /// </summary>
         public void Frames(int count)
         {
             for (int i = 0; i < count; i++)
             {
                 pumpEvents.Invoke(platform, null);
+                var timer = (Stopwatch)GameField("_gameTimer").GetValue(Game);
+                if (timer != null)
+                {
+                    GameField("_previousTicks").SetValue(Game, timer.Elapsed.Ticks);
+                    GameField("_accumulatedElapsedTime").SetValue(Game, Game.TargetElapsedTime);
+                }
+                if (++frame % DrawEvery != 0)
+                    Game.SuppressDraw();
                 Game.RunOneFrame();
             }
+        }
+
+        // Drawing a 1920x1080 frame in software takes longer than updating it; one in ten is drawn.
+        const int DrawEvery = 10;
+        int frame;
+
+        static FieldInfo GameField(string name)
+        {
+            return typeof(Game).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
         }
 
         /// <summary>Steps until the condition holds; fails after maxFrames.</summary>

@@ -64,7 +64,7 @@ namespace ContentTool
                 "Bonus_CakeSlice", "Bonus_Cake", "Bonus_IceCream1", "Bonus_PizzaSlice", "Bonus_Steak");
 
             dir = "Images/Hud";
-            Box(dir, 240, 40, "bigFatNumbers", "BigFatNumbers");
+            Box(dir, 240, 40, "bigFatNumbers");
             Strip(dir, 4, "Bubble");
             Box(dir, 256, 64, "FirstTouchCombo", "ChainReactionCombo", "DirectHitCombo",
                 "OnTheFlyCombo", "LoudCombo", "SupaLoudCombo");
