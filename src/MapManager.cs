@@ -360,15 +360,16 @@ namespace Explosive
             if (levelName.StartsWith("boss"))
             {
                 Player player = game.Player;
-                LoadMap(levelName);
-                // A trial run stops at the first boss: its arena shows, paused under the trial panel.
-                if (levelName == "boss_1" && Guide.IsTrialMode)
-                    game.TrialLimitReached = true;
                 // A boss level refills the player's health; an ordinary level restores one point.
+                // The refill comes before the boss's game master records the starting health.
                 if (player != null && player.health < player.maxHealth)
                 {
                     player.health = player.maxHealth;
                 }
+                LoadMap(levelName);
+                // A trial run stops at the first boss: its arena shows, paused under the trial panel.
+                if (levelName == "boss_1" && Guide.IsTrialMode)
+                    game.TrialLimitReached = true;
                 this.CheckSong(levelName);
                 newTier = true;
             }

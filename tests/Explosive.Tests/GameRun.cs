@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Media;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -24,8 +25,14 @@ namespace Explosive.Tests
         readonly MethodInfo pumpEvents;
         readonly object platform;
 
-        public GameRun(bool paid = false)
+        /// <summary>
+        /// Each run starts with no score file unless keepScores asks for the one an earlier run
+        /// of the same test saved.
+        /// </summary>
+        public GameRun(bool paid = false, bool keepScores = false)
         {
+            if (!keepScores && Directory.Exists(StorageFolder))
+                Directory.Delete(StorageFolder, true);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", StorageFolder);
             Guide.IsTrialMode = !paid;
             Game = new Game1();
@@ -42,7 +49,7 @@ namespace Explosive.Tests
             get { return typeof(Game1).GetField("gamePhase", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game); }
         }
 
-        public static readonly string StorageFolder = Path.Combine(Path.GetTempPath(), "explosive-tests");
+        public static readonly string StorageFolder = Path.Combine(Path.GetTempPath(), "explosive-tests-" + Environment.ProcessId);
 
         /// <summary>
         /// Each frame is one fixed 1/60 s step of game time, however long it takes to run: the
@@ -116,16 +123,69 @@ namespace Explosive.Tests
         {
             int index = Items(Game.CurrentMenu).IndexOf(item);
             Assert.True(index >= 0, "no item " + item + " in " + Title(Game.CurrentMenu));
-            while (Game.CurrentMenu.HilitedItem < index)
+            for (int i = 0; i < 10 && Game.CurrentMenu.HilitedItem < index; i++)
                 Key(Keys.Down);
-            while (Game.CurrentMenu.HilitedItem > index)
+            for (int i = 0; i < 10 && Game.CurrentMenu.HilitedItem > index; i++)
                 Key(Keys.Up);
+            Assert.Equal(index, Game.CurrentMenu.HilitedItem);
             Key(Keys.Enter);
+        }
+
+        /// <summary>
+        /// From the title: Main, Play, "Stage n", as a player starts a game; Stage 1's intro
+        /// cartoon and help note are skipped with pad B. Opening a stage past the first takes a
+        /// player minutes of boss fights, so the unlocked tier is set, after the main menu opened
+        /// (the score file loaded then carries its own).
+        /// </summary>
+        public void StartStage(int stage, int unlockedTier = 1)
+        {
+            Key(Keys.Enter);
+            Game.UnlockedTier = unlockedTier;
+            Choose("Play");
+            Choose("Stage " + stage);
+            if (stage == 1)
+            {
+                // The cartoon opens behind a 0.3 s fade that takes no input, the help note
+                // waits out its unskippable time.
+                Frames(20);
+                Press(Buttons.B);
+                Until(() => Phase is HelpCartoon, 30, "the help note");
+                var help = (HelpCartoon)Phase;
+                Until(() => help.UnskippableTime <= 0, 90, "the help note taking input");
+                Press(Buttons.B);
+            }
+            Until(() => Phase is PlayPhase, 30, "play");
+        }
+
+        /// <summary>
+        /// Skips levels with game.NextLevel(), bonus rounds and bosses included, as a player would
+        /// take many minutes to finish them.
+        /// </summary>
+        public void NextLevelUntil(string map)
+        {
+            for (int i = 0; i < 200 && Game.mapManager.currentMapFile != map; i++)
+            {
+                Game.NextLevel();
+                Frames(1);
+            }
+            Assert.Equal(map, Game.mapManager.currentMapFile);
+        }
+
+        /// <summary>The debug key LeftShift+K takes the last life; steps until the game is over.</summary>
+        public void LoseAllLives()
+        {
+            KeyDown(Keys.LeftShift);
+            Key(Keys.K);
+            KeyUp(Keys.LeftShift);
+            Until(() => Game.GameOver, 600, "game over");
         }
 
         public void Dispose()
         {
             Guide.IsTrialMode = true;
+            // A song that ends while the game is being disposed would restart on the audio thread
+            // after its streamer is gone.
+            MediaPlayer.Stop();
             Game.Dispose();
         }
 
