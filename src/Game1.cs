@@ -45,7 +45,6 @@ namespace Explosive
 
         public BasicEffect basicEffect;
 
-
         private List<GameObject> objectsToRemove = new List<GameObject>();
         private List<GameObject> objectsToAdd = new List<GameObject>();
         private List<GameObject> objectsToAddBack = new List<GameObject>();
