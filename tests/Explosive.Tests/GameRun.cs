@@ -49,6 +49,16 @@ namespace Explosive.Tests
             get { return typeof(Game1).GetField("gamePhase", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game); }
         }
 
+        /// <summary>
+        /// Game.Exit asks the SDL platform to stop by counting up its _isExiting, which is what
+        /// ends Game.Run's loop; Exiting is raised only after that loop, and this harness steps
+        /// frames itself.
+        /// </summary>
+        public bool ExitRequested
+        {
+            get { return (int)platform.GetType().GetField("_isExiting", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(platform) > 0; }
+        }
+
         public static readonly string StorageFolder = Path.Combine(Path.GetTempPath(), "explosive-tests-" + Environment.ProcessId);
 
         /// <summary>

@@ -14,14 +14,6 @@ namespace Explosive.Tests
             return (bool)typeof(TitlePhase).GetField(what, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(run.Phase);
         }
 
-        // Game.Exit asks the SDL platform to stop by counting up its _isExiting, which is what ends
-        // Game.Run's loop; Exiting is raised only after that loop, and the harness steps frames itself.
-        static bool ExitRequested(GameRun run)
-        {
-            object platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(run.Game);
-            return (int)platform.GetType().GetField("_isExiting", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(platform) > 0;
-        }
-
         [Fact]
         public void A_lost_game_saves_its_score_and_a_new_game_reads_it_back_with_the_tier_and_shows_it_in_Hi_Scores()
         {
@@ -97,11 +89,11 @@ namespace Explosive.Tests
                 Assert.Equal("Exit Game?", GameRun.Title(run.Game.CurrentMenu));
                 run.Choose("Yes");
                 Assert.IsType<LastOffer>(run.Phase);
-                Assert.False(ExitRequested(run));
+                Assert.False(run.ExitRequested);
 
                 // LastOffer reads the pad while it draws, and the harness draws one frame in ten.
                 run.Pad.Hold(Buttons.A, true);
-                run.Until(() => ExitRequested(run), 30, "exit after A");
+                run.Until(() => run.ExitRequested, 30, "exit after A");
                 run.Pad.Hold(Buttons.A, false);
             }
         }
