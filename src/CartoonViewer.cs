@@ -104,6 +104,8 @@ namespace Explosive
             if (!Done)
             {
                 frameTime += dt;
+                if (frameTime >= frames[currentFrame].delay)
+                    NextFrame();
 
                 // если неотменяемое время закончилось...
                 if (UnskippableTime <= 0)

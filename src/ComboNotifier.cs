@@ -86,16 +86,14 @@ namespace Explosive {
                 multiplier = 2;
                 bubbleColor = Color.Orange;
             }
-            else if (type == Type.Loud) {
-                texture = loudTex;
+            else if (type == Type.Loud || type == Type.SupaLoud) {
+                texture = type == Type.Loud ? loudTex : supaLoudTex;
                 multiplier = 1;
                 bubbleColor = Color.DarkGray;
                 game.soundBank.PlayCue("loud");
                 TuneNumber = 0;
             }
 
-            // SupaLoud has no branch above, so texture stays null and this line throws for that
-            // type.
             texRect = new Rectangle(0, 0, texture.Width, texture.Height);
         }
 
@@ -167,15 +165,12 @@ namespace Explosive {
                 if(!_spawnedNext) {
                     _spawnedNext = true;
                     if(Next != null) {
-                        // A Loud banner plays no jingle itself, but the banners after it still
-                        // count up from 1.
-                        if(TuneNumber == 0)
-                            TuneNumber = 1;
-
                         // Offset by 2 units on each axis so the follow-up does not cover this
                         // banner.
                         Next.Centre = Centre + new Vector2(2, 2);
-                        Next.TuneNumber = TuneNumber + 1;
+                        // A Loud banner plays no jingle itself, but the banners after it still
+                        // count up from 1.
+                        Next.TuneNumber = (TuneNumber == 0 ? 1 : TuneNumber) + 1;
 
                         // Only the combo1 to combo4 sounds are used, so the chain's tune number is
                         // capped at 4.

@@ -197,6 +197,7 @@ namespace Explosive
             catch (Exception exc)
             {
                 System.Console.WriteLine(exc);
+                throw;
             }
 
             base.Initialize();
@@ -515,9 +516,7 @@ namespace Explosive
 
             }
 
-            // Only the Milliseconds part of the elapsed time is used, so a frame of 1.25 s gives
-            // dt = 0.25 rather than 1.25.
-            float dt = gameTime.ElapsedGameTime.Milliseconds / 1000.0f;
+            float dt = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
             soundTimer += dt;
             if (fade != null)
@@ -826,10 +825,10 @@ namespace Explosive
         /// </summary>
         public void RemoveObject(GameObject p)
         {
-            // Only the front add queue is checked. An object queued in objectsToAddBack goes to
-            // the remove list instead.
             if (objectsToAdd.Contains(p))
                 objectsToAdd.Remove(p);
+            else if (objectsToAddBack.Contains(p))
+                objectsToAddBack.Remove(p);
             else
                 objectsToRemove.Add(p);
 
@@ -1016,7 +1015,13 @@ namespace Explosive
 
 
                 }
-                catch (Exception) { }
+                catch (Exception exc)
+                {
+                    // The batch may have been left begun; a fresh one lets the next frames draw.
+                    System.Console.WriteLine(exc);
+                    ForegroundBatch.Dispose();
+                    ForegroundBatch = new SpriteBatch(graphics.GraphicsDevice);
+                }
 
                 #endregion
             }

@@ -326,9 +326,7 @@ namespace Explosive
                 Vector2 vector2 = this.al.Map.GetScreenCoords(this.centre);
                 int num2 = (int)((float)this.TextureRect.Width * num);
                 int num3 = (int)((float)this.TextureRect.Height * num);
-                // Both offsets use the scaled height, so the destination is centred only when the
-                // rectangle is square.
-                Rectangle destinationRectangle = new Rectangle((int)vector2.X - num3 / 2, (int)vector2.Y - num3 / 2, num2, num3);
+                Rectangle destinationRectangle = new Rectangle((int)vector2.X - num2 / 2, (int)vector2.Y - num3 / 2, num2, num3);
                 batch.Draw(this.texture, destinationRectangle, new Rectangle?(this.TextureRect), this.SpriteColor);
             }
         }

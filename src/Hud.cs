@@ -196,9 +196,7 @@ namespace Explosive
 		{
 			Vector2 sz = GetTextSize(text,scale);
 		
-			// Centred using the scaled width, so posY is in base units while the X value is
-			// already in screen units.
-			DrawText(batch, text, new Vector2((Video.ScreenWidth-sz.X)*0.5f, posY), color, scale); 
+			DrawText(batch, text, new Vector2((Video.ScreenWidth-sz.X/Video.ResScale)*0.5f, posY), color, scale); 
 		}
 		
 		/// <summary>
@@ -221,9 +219,7 @@ namespace Explosive
 				int digit = num % 10;
 				batch.Draw(numbersTexutre, new Rectangle((int)pos.X, (int)pos.Y, (int)dw, (int)dh), new Rectangle(w*digit, 0, w, sh), color);
 				num/=10;
-				// Step is unscaled 24 while the drawn width is 24 times ResScale, so digits only
-				// meet edge to edge when ResScale is 1.
-				pos.X -= w;
+				pos.X -= dw;
 				
 			}while(num>0);
 		}

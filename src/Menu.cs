@@ -155,7 +155,7 @@ namespace Explosive
 
             for (int i=0; i<items.Count; ++i)
             {
-                pos = Hud.GetTextSizePixels(items[i]);
+                pos = Hud.GetTextSizePixels(items[i]) * scale;
                 p.X = rect.Left + (rect.Width - pos.X) * 0.5f;
                 Hud.DrawText(batch, items[i], p, (i >= LockedItemsStartIndex ? new Color(150, 150, 150) : (i == hilitedItem ? hilitColor : baseColor)), scale);
                 p.Y += pos.Y * 1.2f;

@@ -101,17 +101,16 @@ namespace Explosive
 
             try
             {
-                Stream inStream = container.OpenFile(FileName, FileMode.Open);
-                var reader = new BinaryReader(inStream);
-                LoadData(reader);
+                using (Stream inStream = container.OpenFile(FileName, FileMode.Open))
+                using (var reader = new BinaryReader(inStream))
+                {
+                    LoadData(reader);
 
-                // Files without the trailing chunk still load, and the unlock tier stays as it is
-                // in that case.
-                if (inStream.Position < inStream.Length)
-                    LoadAdditionalData(reader);
-
-                reader.Close();
-                inStream.Close();
+                    // Files without the trailing chunk still load, and the unlock tier stays as it
+                    // is in that case.
+                    if (inStream.Position < inStream.Length)
+                        LoadAdditionalData(reader);
+                }
             }
             catch (Exception)
             {
@@ -131,7 +130,7 @@ namespace Explosive
             int ver = reader.ReadInt32();
 
             int cnt = reader.ReadInt32();
-            entries.Clear();
+            var loaded = new List<Entry>();
             for (int i = 0; i < cnt; i++)
             {
                 string name = reader.ReadString();
@@ -143,8 +142,12 @@ namespace Explosive
                 // The date is stored as DateTime ticks.
                 long date = reader.ReadInt64();
 
-                entries.Add(new Entry(name, score, starLevel, endLevel, new DateTime(date)));
+                loaded.Add(new Entry(name, score, starLevel, endLevel, new DateTime(date)));
             }
+            // Replaced only once every entry has been read, so a cut-short file leaves the table
+            // as it was.
+            entries.Clear();
+            entries.AddRange(loaded);
         }
 
         void LoadAdditionalData(BinaryReader reader)
@@ -169,12 +172,12 @@ namespace Explosive
             {
                 // Create truncates, so the write order must match LoadData exactly: version,
                 // count, entries, then the tagged chunk.
-                Stream outStream = container.OpenFile(FileName, FileMode.Create);
-                var writer = new BinaryWriter(outStream);
-                SaveData(writer);
-                SaveAdditionalData(writer);
-                writer.Close();
-                outStream.Close();
+                using (Stream outStream = container.OpenFile(FileName, FileMode.Create))
+                using (var writer = new BinaryWriter(outStream))
+                {
+                    SaveData(writer);
+                    SaveAdditionalData(writer);
+                }
             }
             catch (Exception)
             {

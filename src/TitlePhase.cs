@@ -231,10 +231,10 @@ namespace Explosive
                 }
 
                 scoreTimer += dt;
-                if (scoreTimer >= ScoreTimerLimit) 
+                while (scoreTimer >= ScoreTimerLimit) 
                 {
-                    // Subtract instead of resetting so leftover time carries over. Only one row is
-                    // added per frame, even after a long frame.
+                    // Subtract instead of resetting so leftover time carries over; a long frame
+                    // adds a row for each tick it spans.
                     scoreTimer -= ScoreTimerLimit;
                     currentScoreIndex++;
                 }

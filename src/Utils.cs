@@ -118,10 +118,9 @@ namespace Explosive
 
     public static float GetRotationFromVector2(Vector2 v)
     {
-      // On the X axis this gives ±π/2 for unit vectors only, since v.X is used as a scale.
       if (v.Y == 0.0f)
       {
-        return (float)((Math.PI / 2) * v.X);
+        return (float)((Math.PI / 2) * Math.Sign(v.X));
       }
       else if (v.Y >= 0.0f)
       {
