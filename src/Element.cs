@@ -130,10 +130,9 @@ namespace Explosive
 			{
 				// Lines buffer indices
 				linesBuffer = new short[nPoints];
-				// Only the first nPoints-1 indices feed the LineStrip in DrawBorder; the trailing
-				// 0 is never drawn, so the closing edge comes from trilineBuffer.
-				for (int i = 0; i < nPoints - 1; i++) linesBuffer[i] = (short)i;
-				linesBuffer[nPoints - 1] = 0;
+				// The LineStrip in DrawBorder runs through every vertex in order; the closing edge
+				// comes from trilineBuffer.
+				for (int i = 0; i < nPoints; i++) linesBuffer[i] = (short)i;
 
 				// Segments indices
 				segments = new Segment[nPoints];

@@ -808,8 +808,7 @@ technique Face
         public void DrawElements_Shadow(GraphicsDevice dev)
         {
             Effect effect = shadowFX;
-            dev.SamplerStates[0].AddressU = TextureAddressMode.Wrap;
-            dev.SamplerStates[0].AddressV = TextureAddressMode.Wrap;
+            dev.SamplerStates[0] = backSamplerState;
             dev.DepthStencilState = DepthStencilState.None;
 
 

@@ -299,7 +299,7 @@ namespace Explosive
 				currentPoints = 0;
 			}
 
-			if(game.KeyPressedOnce(Keys.Back))
+			if(game.KeyPressedOnce(Keys.Back) && currentPoints > 0)
 			{
 				currentPoints--;
 			}
@@ -583,9 +583,9 @@ namespace Explosive
 		}
 
 		/// <summary>
-		/// Even-odd crossing test: toggles for each edge whose Y range contains the point and whose
-		/// crossing lies at or right of it. Horizontal edges containing the point divide by zero in
-		/// float, giving infinity or NaN rather than an exception.
+		/// Even-odd crossing test: toggles for each edge whose half-open Y range [low, high)
+		/// contains the point and whose crossing lies at or right of it, so a vertex level with the
+		/// point counts once and horizontal edges never count.
 		/// </summary>
 		private bool PointInElement(Element e, Vector2 pt)
 		{
@@ -598,7 +598,7 @@ namespace Explosive
 
 			for(i = 0, j = e.Points.Length-1; i < e.Points.Length; j = i++)
 			{
-				if((pts[i].Y <= pt.Y && pt.Y <= pts[j].Y) || (pts[j].Y <= pt.Y && pt.Y <= pts[i].Y))
+				if((pts[i].Y <= pt.Y && pt.Y < pts[j].Y) || (pts[j].Y <= pt.Y && pt.Y < pts[i].Y))
 				{
 					if(pt.X <= (pts[j].X - pts[i].X) * (pt.Y - pts[i].Y) / (pts[j].Y - pts[i].Y) + pts[i].X)
 					{
@@ -785,7 +785,8 @@ namespace Explosive
 
 		/// <summary>
 		/// Uses currentPoints - 1 points, leaving out the trailing rubber band vertex; any
-		/// constructor exception means no element is added.
+		/// constructor exception means no element is added, and reaches the caller as an
+		/// InvalidOperationException.
 		/// </summary>
 		private void GenerateElement()
 		{
@@ -794,9 +795,9 @@ namespace Explosive
 			{
 				e = new Element(map, 0, pointList, currentPoints - 1, map.defaultPattern);
 			}
-			catch(Exception)
+			catch(Exception exc)
 			{
-				return;
+				throw new InvalidOperationException("Cannot build the element", exc);
 			}
 			
 			if(e != null)
@@ -885,6 +886,7 @@ namespace Explosive
 			cursorPoints[3].Position.Y += 0.12f;
 
 				basicEffect.TextureEnabled = false;
+			basicEffect.CurrentTechnique.Passes[0].Apply();
 
 			graphics.GraphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, cursorPoints, 0, 4, cursorTriIndices, 0, 2);
 			

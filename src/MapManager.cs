@@ -339,6 +339,12 @@ namespace Explosive
             // With playBonus false, "?bonus" entries are skipped until a real map is found.
             while (true)
             {
+                // The end of the list wraps to the start, as in NextTier.
+                if (currentLevel == levelsList.Length)
+                {
+                    currentLevel = 0;
+                    TierCount = 0;
+                }
                 levelName = levelsList[currentLevel++];
 
                 // если след. уровень - начало сборника бонусов...
@@ -463,6 +469,7 @@ namespace Explosive
             }
             else
             {
+                newTier = false;
                 // the level count is decreased by the count of reserved prefixed levels
 
                 int levelsCount = 0;

@@ -199,6 +199,39 @@ namespace Explosive.Tests
             Game.Dispose();
         }
 
+        /// <summary>
+        /// MonoGame reads the pointer from the X server, so the mouse moves and clicks there,
+        /// through XTest, in the game window's pixels (the window fills the screen).
+        /// </summary>
+        public void MouseTo(Vector2 pixel)
+        {
+            var bounds = Game.Window.ClientBounds;
+            XTestFakeMotionEvent(Display, -1, bounds.X + (int)Math.Round(pixel.X), bounds.Y + (int)Math.Round(pixel.Y), 0);
+            XSync(Display, false);
+            Frames(2);
+        }
+
+        public void MouseButton(bool left, bool down)
+        {
+            XTestFakeButtonEvent(Display, left ? 1u : 3u, down, 0);
+            XSync(Display, false);
+            Frames(2);
+        }
+
+        static readonly IntPtr Display = XOpenDisplay(null);
+
+        [DllImport("libX11.so.6")]
+        static extern IntPtr XOpenDisplay(string name);
+
+        [DllImport("libX11.so.6")]
+        static extern int XSync(IntPtr display, bool discard);
+
+        [DllImport("libXtst.so.6")]
+        static extern int XTestFakeMotionEvent(IntPtr display, int screen, int x, int y, ulong delay);
+
+        [DllImport("libXtst.so.6")]
+        static extern int XTestFakeButtonEvent(IntPtr display, uint button, bool isPress, ulong delay);
+
         [StructLayout(LayoutKind.Explicit, Size = 56)]
         struct KeyboardEvent
         {
@@ -225,6 +258,7 @@ namespace Explosive.Tests
             {
                 case Keys.Enter: return 13;
                 case Keys.Escape: return 27;
+                case Keys.Back: return 8;
                 case Keys.Space: return 32;
                 case Keys.OemComma: return ',';
                 case Keys.OemPeriod: return '.';
