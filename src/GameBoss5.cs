@@ -191,13 +191,14 @@ namespace Explosive
 			}
 			#endregion
 			// Finish runs once, because UpdateFunc switches to Update_End and Update_Base is not
-			// called again. The rest of this frame still runs with the old state.
+			// called again. The rest of this frame is skipped, so no attack follows the kill.
 			if (boss.Health <= 0)
 			{
 				showResults = true;
 				timer = 6.0f;
 				UpdateFunc = Update_End;
 				Finish();
+				return;
 			}
 			// The player is kept on the left half (x at most 15) and knocked back if they cross
 			// it.

@@ -102,8 +102,9 @@ namespace Explosive.Monsters
                 Vector2 hitNormal = Vector2.Zero;
 
                 Vector2 bombPos = this.Centre + new Vector2(0.4f * (faceLeft? -1 : 1), -0.1f);
+                hitPos = new Vector2(bombPos.X, bombPos.Y - MaxDistance);
                 // Casts a segment from the drop point in the -Y direction to measure the clear
-                // space below it.
+                // space below it; with nothing hit, all of it is clear.
                 al.Map.CheckSegment(bombPos, new Vector2(bombPos.X, bombPos.Y - MaxDistance), ref hitPos, ref hitNormal);
                 // A bomb is released only if at least 3 units of that space are clear, so it never
                 // spawns against a nearby surface.
@@ -317,8 +318,10 @@ namespace Explosive.Monsters
                 }
 
                 // Every tried direction is removed, so the loop ends. If all of them are blocked,
-                // pathFound stays false and direction and pathLen keep their values from the
-                // previous leg.
+                // pathFound stays false and the leg set here, of no length, ends where the bomber
+                // is.
+                pathLen = 0;
+                destinationPoint = bomber.Centre;
                 while (vectors.Count > 0)
                 {
                     Vector2 hitPos = Vector2.Zero;

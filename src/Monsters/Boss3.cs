@@ -389,6 +389,7 @@ namespace Explosive.Monsters
 				if (al.Map.CheckSegment(Centre, Centre+Vector2.Normalize(Velocity)*Radius, ref normal, ref intPoint))
 				{
 					Explode ();
+					return;
 				}
 				
 				// Explode uses lastCentre, so this records the position after this frame's move.
@@ -430,6 +431,7 @@ namespace Explosive.Monsters
 				if (newPos!=Centre)
 				{
 					Explode();
+					return;
 				}
 				
 				// Values of zero or below (default -1) mean no time limit.

@@ -172,12 +172,16 @@ namespace Explosive.Monsters
         }
 
         /// <summary>
-        /// Called by each segment as it explodes. Losing the last segment while alive leaves the
-        /// head with Health 2 over MaxHealth 1, so the finishing hits come from the now-enabled
-        /// basic bomb damage.
+        /// Called by each segment as it explodes. The segment in front of it loses its link, so a
+        /// later explosion there does not reach segments already gone. Losing the last segment
+        /// while alive leaves the head with Health 2 over MaxHealth 1, so the finishing hits come
+        /// from the now-enabled basic bomb damage.
         /// </summary>
         public void RemoveElement(DragonElement e)
         {
+            int i = elements.IndexOf(e);
+            if (i > 0)
+                elements[i - 1].next = null;
             elements.Remove(e);
             if(elements.Count == 0 && Health > 0)
             {

@@ -488,11 +488,12 @@ namespace Explosive.Monsters
 
                 Vector2 p = Vector2.Zero, n = Vector2.Zero;
                 float d = 0;
+                destinationPoint = cloud.Centre;
 
                 while (!ok)
                 {
                     // When every direction is blocked the state keeps its previous direction and
-                    // path, so Update repeats the last move. That is zero on the first entry.
+                    // path, and Update snaps the cloud back to where it is now.
                     if (vectors.Count == 0)
                         return;
 
@@ -676,10 +677,10 @@ namespace Explosive.Monsters
                 {
                     if (al.Map.IsInView(Centre))
                     {
-                        Vector2 target = Vector2.Zero, norm = Vector2.Zero;
+                        Vector2 target = new Vector2(Centre.X, Centre.Y - MaxThunderLen), norm = Vector2.Zero;
 
-                        // Traces straight down. If nothing is hit, target stays zero and the
-                        // length test uses distance to Y = 0.
+                        // Traces straight down. If nothing is hit, target stays at the end of the
+                        // trace and the normal stays zero, so the bolt has no ground glow.
                         al.Map.CheckSegment(Centre, new Vector2(Centre.X, Centre.Y - MaxThunderLen), ref target, ref norm);
 
                         // The cooldown starts only when a valid strike is confirmed, so failed

@@ -143,6 +143,12 @@ namespace Explosive.Monsters
             // No point doing more
             if (Dying)
             {
+                // A bomb the tongue was reaching for is let go, so other frogs can target it.
+                if (trackedBomb != null)
+                {
+                    trackedBomb.Tracked = false;
+                    trackedBomb = null;
+                }
                 // A bomb held on the tongue is removed when the frog dies, so it cannot be left
                 // hanging with its long fuse and gravity turned off.
                 if (linkedBomb != null)

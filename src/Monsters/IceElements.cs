@@ -214,6 +214,9 @@ namespace Explosive.Monsters
                     curr += d * (CheckRadius / 2f) * 1.5f;
                     
 
+                    // The slot counts as steep until a surface point fills it, so the passes below
+                    // end this side at the first slot left unfilled.
+                    erot[j * ElementsCount + 1 + i] = MathHelper.Pi;
                     float dist = 0;
                     Segment s = game.Map.GetNearestSegment(curr, 0.5f, ref curr, ref dist);
                     if (s != null)

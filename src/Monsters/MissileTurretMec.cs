@@ -55,7 +55,7 @@ namespace Explosive.Monsters {
       foreach (Animation.Frame frame in this.anim.frames) {
         frame.SetAnchorPoint(anchor);
       }
-      this.ShootPoint = this.Centre + new Vector2(0f, -0.375f);
+      this.ShootPoint = new Vector2(0f, -0.375f);
       this.SetEyes(1);
       this.SetEyesScaleFactor(1.5f);
     }
@@ -94,9 +94,9 @@ namespace Explosive.Monsters {
       if (num1 > 14f || vector1.Y > -0.4f || this.al.Map.CheckSegment(this.Centre, this.Centre + this.fireDirection * 2f) || !this.al.Map.IsInView(this.Centre)) {
         this.shootTime = 1f;
       } else {
-        // Rockets always go in fireDirection (up), not toward the player; ShootPoint was fixed at
-        // spawn and is not updated as the turret moves.
-        this.al.AddObject(new Boss3.Rocket(this.al, this.ShootPoint, this.fireDirection));
+        // Rockets always go in fireDirection (down), not toward the player; ShootPoint is the
+        // muzzle's offset from the turret's current centre.
+        this.al.AddObject(new Boss3.Rocket(this.al, this.Centre + this.ShootPoint, this.fireDirection));
         this.shootTime = 2f;
       }
     }

@@ -266,8 +266,9 @@ namespace Explosive.Monsters
                 attachPoint = pos;
             }
 
-            // The lowest point the spider may descend to is found by probing 10 units down. With
-            // no floor in that range, the limit is the probe end plus one radius.
+            // The lowest point the spider may descend to is found by probing 10 units down. The
+            // limit is one radius above the floor found or, with no floor in that range, above
+            // the probe end.
             Vector2 p = startPoint - new Vector2(0, 10);
             if (!al.Map.CheckSegment(startPoint, p, ref pos, ref normal))
             {
@@ -275,7 +276,7 @@ namespace Explosive.Monsters
             }
             else
             {
-                bottomPoint = pos;
+                bottomPoint = pos + new Vector2(0, Radius);
             }
 
         }
@@ -441,8 +442,6 @@ namespace Explosive.Monsters
                 if ((!up && Centre.Y - bottomPoint.Y > 2) ||
                     (up && topPoint.Y - Centre.Y < 2))
                 {
-                    // The threat branches set velocity and target but leave the state unchanged.
-                    // An idle spider therefore only starts moving on the next idle timeout.
                     Velocity = new Vector2(0, -Utils.FRnd(BaseSpeed+1, BaseSpeed + 3));
                     targetPos = Centre - new Vector2(0, Utils.FRnd(BaseSpeed, BaseSpeed + 2));
                     if (targetPos.Y < bottomPoint.Y)
@@ -459,6 +458,8 @@ namespace Explosive.Monsters
                         targetPos.Y = topPoint.Y;
                     }
                 }
+                // Either way the spider rushes to its dodge target at once, idle or moving.
+                SetState(State.Rushing);
             }
         }
 
