@@ -478,6 +478,7 @@ namespace Explosive
             // is swapped.
             spikesOff.Rotation = spikes.Rotation;
             spikesOff.RotationSpeed = 0f;
+            spikes = spikesOff;
 
 			if(KeepOnScreen)
                 al.Map.RemoveRelevantObject(this);
@@ -631,7 +632,7 @@ namespace Explosive
                 enumer.MoveNext();
 
                 Data startLast = enumer.Current;
-				float width = Width / 2 * (time - startLast.Time) / MaxTime;
+				float width = Width / 2 * (1 - (time - startLast.Time) / MaxTime);
                 Vector2 left  = startLast.Position + startLast.Normal * width;
                 Vector2 right = startLast.Position - startLast.Normal * width;
 

@@ -66,7 +66,7 @@ namespace Explosive {
             base.Update(dt);
 
             if (newBlobTime >= SpawnBlobDelay) {
-                for (int i = 0; i < (int)(newBlobTime / SpawnBlobDelay); ++i) {
+                for (int i = 0, n = (int)(newBlobTime / SpawnBlobDelay); i < n; ++i) {
                     SpawnBlob((int)(10f * currentRadius), currentRadius);
                     newBlobTime -= SpawnBlobDelay;
                 }

@@ -69,12 +69,12 @@ namespace Explosive
             // reveal before settling on the exhausted look.
             if (CollidingWith(al.Player) && phase != Phase.Exausted)
             {
-                PopBonuses();
-
                 if (phase == Phase.Revealed)
                     SetMainAnimation(exausetedAnim);
                 else
                     SetMainAnimation(showingUp);
+
+                PopBonuses();
 
                 phase = Phase.Exausted;
             }

@@ -609,7 +609,7 @@ namespace Explosive {
 						if (a != airborneZ)
 							SetMainAnimation(airborneZ);
 						
-						if (b != pawThrow && b != airborneZ)
+						if (b != pawThrow && b != pawAirborneZ)
 			                SetAnimation("paw", pawAirborneZ);
 						
 					}
@@ -1069,7 +1069,7 @@ namespace Explosive {
 		
 		public void SetDirection(int d)
 		{
-			lastDirection = 0;
+			lastDirection = d;
 			currentDirection = d;
 		}
 		

@@ -38,7 +38,7 @@ namespace Explosive
             {
                 // Catches up on blobs after a long frame, e.g. 0.07 s pending gives 2 spawns and
                 // leaves 0.01 s carried over.
-                for (int i = 0; i < (int)(newBlobTime / SpawnBlobDelay); ++i)
+                for (int i = 0, n = (int)(newBlobTime / SpawnBlobDelay); i < n; ++i)
                 {
                     SpawnBlob((int)(10f * currentRadius), currentRadius);
                     newBlobTime -= SpawnBlobDelay;

@@ -122,7 +122,6 @@ namespace Explosive.Effects
             // Start and end scaling are stored but never applied in the code here.
             this.startScaling = startScale;
             this.endScaling = endScale;
-            this.anim.RotationSpeed = rotationSpeed;
         }
         public SmokePuff(Game1 g, SmokePuff.Kind t, Vector2 centre, Vector2 velocity, float initialRotation) : this(g, t, centre, velocity)
         {
@@ -132,8 +131,7 @@ namespace Explosive.Effects
         {
             base.Update(dt);
             this.Centre += this.velocity * dt;
-            // Rotation is applied here on top of the animation's own RotationSpeed, so the
-            // 7-argument constructor spins at twice its given speed.
+            // Rotation is applied here, not through the animation's own RotationSpeed.
             this.anim.Rotate(this.rotationSpeed * dt);
             this.anim.Update(dt);
             if (this.anim.Ended)

@@ -93,9 +93,9 @@ namespace Explosive.Effects
             {
                 base.Update(dt);
                 this.Centre += this.Velocity * dt;
-                // Stars fall at 0.8 of normal gravity, independent of GravityMultiplier and of
+                // Stars fall at 0.8 of normal gravity times GravityMultiplier, independent of
                 // ApplyGravity in the base class.
-                this.velocity.Y += Physics.Gravity * 0.8f * dt;
+                this.velocity.Y += Physics.Gravity * 0.8f * this.GravityMultiplier * dt;
                 this.lifeTime -= dt;
                 if (this.lifeTime <= 0f)
                 {
@@ -114,7 +114,7 @@ namespace Explosive.Effects
                     float num = this.lifeTime / this.totalTime;
                     if (num < 0.5f)
                     {
-                        this.Scale = this.originalScaling * num * 2f;
+                        base.Scale = this.originalScaling * num * 2f;
                     }
                 }
             }
