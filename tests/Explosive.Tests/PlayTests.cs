@@ -191,9 +191,10 @@ namespace Explosive.Tests
                 run.Until(() => MapName(run) == "level2", 200, "the level after the missed bonus");
                 Assert.Equal(2000, player.Score);
 
-                // No throw at all: the round fails when its 10 s run out.
+                // No throw at all: the round fails when its 10 s run out (600 frames, 10 of them
+                // in EnterBonus).
                 EnterBonus(run, "bonus_bomb_0");
-                run.Frames(590);
+                run.Frames(580);
                 Assert.Equal("Go", Round(run));
                 run.Until(() => Round(run) == "Fail", 60, "the timeout");
                 run.Until(() => MapName(run) == "little_bubble", 200, "the level after the timed-out bonus");
