@@ -27,15 +27,20 @@ namespace Explosive.Tests
 
         /// <summary>
         /// Each run starts with no score file unless keepScores asks for the one an earlier run
-        /// of the same test saved.
+        /// of the same test saved. Music is off, as after M, unless music asks for it: in
+        /// MonoGame 3.8.3 a song that ends on the streaming thread while this thread stops or
+        /// plays one can deadlock both (MonoGame issue 9460), and the placeholder songs are one
+        /// second long.
         /// </summary>
-        public GameRun(bool paid = false, bool keepScores = false)
+        public GameRun(bool paid = false, bool keepScores = false, bool music = false)
         {
             if (!keepScores && Directory.Exists(StorageFolder))
                 Directory.Delete(StorageFolder, true);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", StorageFolder);
             Guide.IsTrialMode = !paid;
             Game = new Game1();
+            if (!music)
+                Game.MusicOn = false;
             Pad = VirtualGamePad.Attach(Game);
             platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
             pumpEvents = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);

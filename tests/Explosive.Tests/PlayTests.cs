@@ -288,7 +288,7 @@ namespace Explosive.Tests
         [Fact]
         public void P_pauses_and_resumes_M_stops_and_restarts_the_music_and_Q_updates_the_world_once_in_ten_frames()
         {
-            using (var run = new GameRun())
+            using (var run = new GameRun(music: true))
             {
                 run.StartStage(1);
                 var player = run.Game.Player;
