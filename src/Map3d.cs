@@ -1189,12 +1189,11 @@ technique Face
                     {
                         string name = f.GetToken();
                         tok = f.GetToken();
-                        // A "?" dimension becomes 1000000, a size large enough to act as unbounded
-                        // in practice.
-                        int width = tok == "?" ? 1000000 : int.Parse(tok);
+                        // A "?" offset becomes RandomOffset.
+                        int offsetX = tok == "?" ? Explosive.Backdrops.PatternBackdrop.RandomOffset : int.Parse(tok);
                         tok = f.GetToken();
-                        int height = tok == "?" ? 1000000 : int.Parse(tok);
-                        backdrop = new Explosive.Backdrops.PatternBackdrop(game, name, width, height);
+                        int offsetY = tok == "?" ? Explosive.Backdrops.PatternBackdrop.RandomOffset : int.Parse(tok);
+                        backdrop = new Explosive.Backdrops.PatternBackdrop(game, name, offsetX, offsetY);
                     }
                     else if (tok == "TransparentPattern")
                         backdrop = new Explosive.Backdrops.TransparentPatternBackdrop(game, f);
