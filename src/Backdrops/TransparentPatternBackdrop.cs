@@ -21,11 +21,11 @@ namespace Explosive.Backdrops {
 
             // Reads two tokens in order: the pattern name first, then the backdrop image name;
             // swapping them in the file swaps the lookups.
-            string type1 = f.GetToken();
-            string type2 = f.GetToken();
+            string patternName = f.GetToken();
+            string backdropName = f.GetToken();
 
-            pattern = game.Patterns.GetTexture(type1);
-            staticBackground = game.Patterns.GetBackdropImage(type2);
+            pattern = game.Patterns.GetTexture(patternName);
+            staticBackground = game.Patterns.GetBackdropImage(backdropName);
         }
 
         public override void Update(float dt) {
