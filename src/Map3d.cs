@@ -539,7 +539,7 @@ technique Face
                     monsterGenerators.Add(gen);
 
                     mn.generator = gen;
-                    gen.PlaySpawnAnim((obj as Explosive.Monsters.Monster));
+                    gen.PlaySpawnAnim(mn);
                 }
 
                 // A "BigBomb" entry is linked to a generator that is kept and updated by the map.
