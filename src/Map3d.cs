@@ -302,7 +302,7 @@ technique Face
 
         #endregion
 
-        #region shadord quaf source
+        #region shadow quad source
         const string shadowQuadEffectSource = @"
 struct VS_OUTPUT
 {
@@ -340,7 +340,7 @@ technique Face
 ";
         #endregion
 
-        #region draw sate
+        #region draw state
         SamplerState backSamplerState = new SamplerState();
         DepthStencilState frontDepthStencil = new DepthStencilState();
         #endregion
