@@ -755,9 +755,7 @@ namespace Explosive
 			
 			if(selectedObject != null)
 			{
-				Vector3 pos = cursorPosSnapped;
-
-				selectedObject.Centre = Utils.GetSubVector2(pos);
+				selectedObject.Centre = Utils.GetSubVector2(cursorPosSnapped);
 
 				selectedObject.FlipSprite(flipped);
 				selectedObject.Draw(batch);
@@ -1135,7 +1133,7 @@ namespace Explosive
 					gridLineIndices[i] = (short)i;
 					gridPointsList[i++] = new VertexPositionColor(new Vector3(x, 0, 0), c1);
 					gridLineIndices[i] = (short)i;
-					gridPointsList[i++] = new VertexPositionColor(new Vector3(x, (float)sizeY, 0), c1);
+					gridPointsList[i++] = new VertexPositionColor(new Vector3(x, sizeY, 0), c1);
 					nxlines++;
 				}
 				
