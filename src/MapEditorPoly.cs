@@ -762,9 +762,6 @@ namespace Explosive
 			}
 
 			MouseState mouse = Mouse.GetState();
-			Viewport viewport = game.graphics.GraphicsDevice.Viewport;
-			
-			Texture2D playerTex = game.Player.Texture;
 			
 			batch.Draw(cursorTex, new Vector2(mouse.X, mouse.Y), Color.White);
 
@@ -806,7 +803,6 @@ namespace Explosive
 
 		private void InitializeEffect()
 		{		
-			GraphicsDevice device = graphics.GraphicsDevice;
 			basicEffect = new BasicEffect(graphics.GraphicsDevice);
 			
 			basicEffect.DiffuseColor = new Vector3(1f,1f,1f);
@@ -826,7 +822,6 @@ namespace Explosive
 
 		public void DrawPoly()
 		{
-			GraphicsDevice device = game.graphics.GraphicsDevice;
 			basicEffect.LightingEnabled= false;
 			basicEffect.Alpha = 1f;
 			basicEffect.World = map.worldMatrix;
@@ -1117,8 +1112,6 @@ namespace Explosive
 
 			private void InitializeGrid(Matrix worldMatrix, Matrix viewMatrix, Matrix projectionMatrix)
 			{
-				GraphicsDevice device = graphics.GraphicsDevice;
-				Viewport viewport = device.Viewport;
 				int i = 0;
 				
 				gridPointsList = new VertexPositionColor[((int)(sizeX + 1) * 4) + (int)((sizeY + 1) * 4)];
