@@ -31,7 +31,7 @@ namespace Explosive
         private Dictionary<String, Texture2D> _textures;
         private String _patternsPath;
 
-        private String[] tier0PatternFiles =
+        private String[] tier1PatternFiles =
         {
             "pattern_1-1",
             "pattern_1-2",
@@ -235,10 +235,10 @@ namespace Explosive
 
             floorTexture = content.Load<Texture2D>("Images/Patterns/floor");
 
-            levelPatternList = tier0PatternFiles;
+            levelPatternList = tier1PatternFiles;
 
             _textures = new Dictionary<string, Texture2D>();
-            foreach (String s in tier0PatternFiles)
+            foreach (String s in tier1PatternFiles)
             {
                 AddPattern(content, s);
             }
