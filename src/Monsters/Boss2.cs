@@ -71,7 +71,7 @@ namespace Explosive.Monsters
 
 		bool isEntering = true;
 		/// <summary>
-		/// Every SpeedupDelay seconds timeMul drops by 0.1 while it is above MoveTime, so cannon
+		/// Every SpeedupDelay seconds timeMul drops by 0.1 while it is above 0.7, so cannon
 		/// delays shrink from 1.4x towards about 0.7x.
 		/// </summary>
 		float clock = SpeedupDelay;
@@ -228,7 +228,7 @@ namespace Explosive.Monsters
 			clock -= dt;
 			if(clock <= 0) {
 				clock = SpeedupDelay;
-				if(timeMul > MoveTime) {
+				if(timeMul > 0.7f) {
 					timeMul -= 0.1f;
 				}
 			}

@@ -150,8 +150,8 @@ namespace Explosive.Monsters
 			base.Draw (batch);
 			if (!Dying)
 			{
-				// The bar sits just above the centre; the Y offset takes MaxSpeed's value of 3.5.
-				Vector2 p0 = Centre + new Vector2(-2f, MaxSpeed);
+				// The bar sits 3.5 units above the centre.
+				Vector2 p0 = Centre + new Vector2(-2f, 3.5f);
 				al.Map.DrawLine(p0, p0 + new Vector2(4f, 0f), 0.4f, Color.Black);
 				// Yellow fill scales with the health ratio over the same 4 units as the black bar,
 				// e.g. 7 of 21 health draws 1.33 units.

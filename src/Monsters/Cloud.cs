@@ -67,9 +67,8 @@ namespace Explosive.Monsters
             _color = color.ToVector3();
             this.color = color;
             this.glowColor = color;
-            // The glow colour's alpha reuses the point count, so it comes out as 128, about half
-            // opacity.
-            this.glowColor.A = NPoints;
+            // The glow colour's alpha is 128, about half opacity.
+            this.glowColor.A = 128;
             this.startPoint = startP;
             this.endPoint = endP;
 

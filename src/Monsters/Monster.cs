@@ -180,9 +180,8 @@ namespace Explosive.Monsters
                 if (blinkTime <= 0)
                 {
                     SetEyesAnimation(animBlinkEyes);
-                    // The next blink comes after 1.5 plus the random value from Utils.FRnd(1.0f),
-                    // which reuses the hot-spot multiplier constant as its base.
-                    blinkTime = Utils.FRnd(1.0f) + HotSpotViewMultiplier;
+                    // The next blink comes after 1.5 plus the random value from Utils.FRnd(1.0f).
+                    blinkTime = Utils.FRnd(1.0f) + 1.5f;
                 }
                 // direction - if player is close
                 else if (Vector2.Distance(Centre, al.Player.Centre) < 10)

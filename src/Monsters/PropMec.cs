@@ -221,12 +221,12 @@ namespace Explosive.Monsters
             propL.Velocity = new Vector2(Utils.FRnd(-6.0f, 6.0f), Utils.FRnd(4f, 16.0f));
             propL.ApplyGravity(true);
             propL.anim.RotationSpeed *= 3f;
-            propL.Scale = Utils.FRnd(ContactRadius, 1.4f);
+            propL.Scale = Utils.FRnd(1.2f, 1.4f);
 
             propR.Velocity = new Vector2(Utils.FRnd(-6.0f, 6.0f), Utils.FRnd(4f, 16.0f));
             propR.ApplyGravity(true);
             propR.anim.RotationSpeed *= 3f;
-            propR.Scale = Utils.FRnd(ContactRadius, 1.4f);
+            propR.Scale = Utils.FRnd(1.2f, 1.4f);
         }
 
         public override int SplashKillScore

@@ -331,9 +331,9 @@ namespace Explosive.Monsters
                     SetMainAnimation(throwAnim);
 
                     // Angle from vertical between 0.5 and 2 radians; above pi/2 the throw is aimed
-                    // slightly downward. The speed is always MaxTravel.
+                    // slightly downward. The speed is always 20.
                     float angle = Utils.FRnd(0.5f, 2);
-                    Vector2 dir = new Vector2((float)Math.Sin(angle) * direction, (float)Math.Cos(angle)) * MaxTravel;
+                    Vector2 dir = new Vector2((float)Math.Sin(angle) * direction, (float)Math.Cos(angle)) * 20.0f;
 
                     al.AddObject(new Snoball(al, this, Centre, dir));
                 }

@@ -138,7 +138,7 @@ namespace Explosive.Monsters
 
             // The probe casts down Radius + 0.2 and accepts only surfaces whose normal Y exceeds
             // WalkableLimit.
-            if (al.Map.CheckSegment(c, c - new Vector2(0, Radius + StruggleTimeThreshold), ref checkSegment, ref checkSegmentNormal) 
+            if (al.Map.CheckSegment(c, c - new Vector2(0, Radius + 0.2f), ref checkSegment, ref checkSegmentNormal) 
                 && checkSegmentNormal.Y > WalkableLimit)
             {
                 surfaceNormal = checkSegmentNormal;

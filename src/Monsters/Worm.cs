@@ -51,8 +51,7 @@ namespace Explosive.Monsters
             Radius = 0.5f;
             Health = 1;
             MaxHealth = 1;
-            // The Y component reuses DefaultDodgeTime (1.5) as its value.
-            SplashEffectMultiplier = new Vector2(1.2f, DefaultDodgeTime);
+            SplashEffectMultiplier = new Vector2(1.2f, 1.5f);
 
             Speed = 6;
         }
@@ -236,7 +235,7 @@ namespace Explosive.Monsters
                 if (Math.Abs(jeopardy.Centre.X - Centre.X) < 3f)
                 {
                     if (jeopardy.Velocity.X != velocity.X 
-                        && (jeopardy.Centre.Y - Centre.Y) < DefaultDodgeTime
+                        && (jeopardy.Centre.Y - Centre.Y) < 1.5f
                         && Math.Abs(bombDir.Y) < 0.7f)
                         Jump();
                     else Sprint();
@@ -248,8 +247,8 @@ namespace Explosive.Monsters
 
         private void Jump()
         {
-            // The jump speed reuses the Accel constant (12), and horizontal motion is cancelled.
-            velocity.Y = Accel;
+            // The jump speed is 12, and horizontal motion is cancelled.
+            velocity.Y = 12f;
             velocity.X = 0;
             flying = true;
         }

@@ -148,7 +148,7 @@ namespace Explosive.Monsters
                 // for a purple bomb. After that the entry stays in the list but is skipped.
                 if (b.time < ShakeTime)
                 {
-                    b.bomb.Centre = new Vector2(Centre.X + Radius * Utils.FRnd(-1, 1)*0.6f, Centre.Y + Radius*Utils.FRnd(-1,1)*0.6f+ShakeTime);
+                    b.bomb.Centre = new Vector2(Centre.X + Radius * Utils.FRnd(-1, 1)*0.6f, Centre.Y + Radius*Utils.FRnd(-1,1)*0.6f+0.2f);
                     b.time += dt;                    
                     if (b.time > ShakeTime)
                     {
