@@ -125,12 +125,12 @@ namespace Explosive
 
                 if (gems > 0)
                 {
-                    game.bonusManager.SpawnSpecialGem(0, boss.GetBonusSpawnPoint(), gems);
+                    game.bonusManager.SpawnSpecialGem((int)GemBonus.SpecialGem.Time, boss.GetBonusSpawnPoint(), gems);
                 }
 
                 if (game.Player.health == startingHealth && game.Player.Lives == startingLives)
                 {
-                    game.bonusManager.SpawnSpecialGem(1, boss.GetBonusSpawnPoint(), FlawlessGems);
+                    game.bonusManager.SpawnSpecialGem((int)GemBonus.SpecialGem.Flawless, boss.GetBonusSpawnPoint(), FlawlessGems);
                 }
             }
         }

@@ -123,7 +123,7 @@ namespace Explosive
         timer = 10.0f;
         UpdateFunc = Update_End;
         
-        int numGems = 7;
+        int numGems = QuickGems;
         if (fightTime > MaxFightTime)
         {
           // After 60 s the count drops one per 5 s from 6: 70 s gives 4; from 90 s on it is zero
@@ -132,7 +132,7 @@ namespace Explosive
         }
         if (numGems > 0)
         {
-          game.bonusManager.SpawnSpecialGem(0,
+          game.bonusManager.SpawnSpecialGem((int)GemBonus.SpecialGem.Time,
             boss.GetBonusSpawnPoint(), numGems);
         }
 
@@ -140,8 +140,8 @@ namespace Explosive
         if (game.Player.health == startingHealth
           && game.Player.Lives == startingLives)
         {
-          game.bonusManager.SpawnSpecialGem(1,
-            boss.GetBonusSpawnPoint(), 3);
+          game.bonusManager.SpawnSpecialGem((int)GemBonus.SpecialGem.Flawless,
+            boss.GetBonusSpawnPoint(), FlawlessGems);
         }
       }
       else

@@ -119,7 +119,7 @@ namespace Explosive
                 timer = 10f;
                 UpdateFunc = Update_End;
 
-                int gems = 7;
+                int gems = QuickGems;
                 // Up to MaxFightTime the reward is 7 gems. After that it starts at 6 and loses one
                 // per 5 seconds, e.g. 72 s gives 6 - 2 = 4. At 95 s or more it reaches zero or
                 // below and no time gems spawn.
@@ -128,14 +128,14 @@ namespace Explosive
 
                 if (gems > 0)
                 {
-                    game.bonusManager.SpawnSpecialGem(0, boss.GetBonusSpawnPoint(), gems);
+                    game.bonusManager.SpawnSpecialGem((int)GemBonus.SpecialGem.Time, boss.GetBonusSpawnPoint(), gems);
                 }
 
                 // Extra gems are given only if health and lives equal the values captured when
                 // this stage was built.
                 if (game.Player.health == startingHealth && game.Player.Lives == startingLives)
                 {
-                    game.bonusManager.SpawnSpecialGem(1, boss.GetBonusSpawnPoint(), FlawlessGems);
+                    game.bonusManager.SpawnSpecialGem((int)GemBonus.SpecialGem.Flawless, boss.GetBonusSpawnPoint(), FlawlessGems);
                 }
             }
                         

@@ -79,18 +79,18 @@ namespace Explosive {
         this.showResults = true;
         this.timer = 10f;
         this.UpdateFunc = new UpdateDelegate(this.Update_End);
-        int num = 10;
+        int num = QuickGems;
         // Full 10 gems up to 70 seconds, then 9 minus one per 5 seconds over: 80 s gives 7, and
         // 115 s or more gives none.
-        if (this.fightTime > 70f) {
-          num = 9 - (int)((this.fightTime - 70f) / 5f);
+        if (this.fightTime > MaxFightTime) {
+          num = 9 - (int)((this.fightTime - MaxFightTime) / 5f);
         }
         if (num > 0) {
-          this.game.bonusManager.SpawnSpecialGem(0, this.boss.GetBonusSpawnPoint(), num);
+          this.game.bonusManager.SpawnSpecialGem((int)GemBonus.SpecialGem.Time, this.boss.GetBonusSpawnPoint(), num);
         }
         // Flawless bonus only if both health and lives still match their starting values.
         if (this.game.Player.health == this.startingHealth && this.game.Player.Lives == this.startingLives) {
-          this.game.bonusManager.SpawnSpecialGem(1, this.boss.GetBonusSpawnPoint(), 4);
+          this.game.bonusManager.SpawnSpecialGem((int)GemBonus.SpecialGem.Flawless, this.boss.GetBonusSpawnPoint(), FlawlessGems);
         }
       }
     }

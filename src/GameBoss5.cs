@@ -335,7 +335,7 @@ namespace Explosive
 				UpdateFunc = Update_Leave;
 			}
 			fakeCatScale = twistRadius / MaxTwistRadius;
-			fakeCatRotation += 8f*dt;
+			fakeCatRotation += TwistRotation*dt;
 		}
 
 		void Update_Leave(float dt)

@@ -63,7 +63,7 @@ namespace Explosive.Monsters
 			this.animRolling.AddFrame(10, 0.1f);
 			// Each drake gets a slightly different top speed, between 6 and 6.6, so groups do not
 			// walk in lockstep.
-			this.MaxSpeed = 6f + Utils.FRnd(0f, 0.6f);
+			this.MaxSpeed = BaseSpeed + Utils.FRnd(0f, 0.6f);
 			this.Speed = this.MaxSpeed;
 			this.SetDirection(new Vector2((float)Utils.RandomDir(), 0f));
 			this.SetMainAnimation(this.walk);
@@ -113,7 +113,7 @@ namespace Explosive.Monsters
 					{
 						this.Speed = this.MaxSpeed;
 					}
-					this.searchPlayerTime = 1f;
+					this.searchPlayerTime = SearchPlayerDelay;
 				}
 				if (!this.attacking)
 				{
@@ -159,7 +159,7 @@ namespace Explosive.Monsters
 				// above or below, with a 30% chance on each check.
 				if (!this.IsFacingPlayer() && this.searchPlayerTime <= 0f && (this.CanWalkTo(this.al.Player.Centre) || (Math.Abs(v.X) > Math.Abs(v.Y) && Utils.FRnd() < 0.3f)) && this.TurnAround())
 				{
-					this.searchPlayerTime = 1f;
+					this.searchPlayerTime = SearchPlayerDelay;
 				}
 			}
 		}
@@ -227,7 +227,7 @@ namespace Explosive.Monsters
 			{
 				return;
 			}
-			float num = this.IsFacingPlayer() ? 8f : 24f;
+			float num = this.IsFacingPlayer() ? FlamingRange : 24f;
 			if (Math.Abs(this.Centre.X - player.Centre.X) >= num)
 			{
 				return;
@@ -239,7 +239,7 @@ namespace Explosive.Monsters
 				if (current is Drake)
 				{
 					Drake drake = current as Drake;
-					if (drake.attacking && Vector2.Distance(drake.Centre, this.Centre) < 8f)
+					if (drake.attacking && Vector2.Distance(drake.Centre, this.Centre) < FlamingRange)
 					{
 						return;
 					}
@@ -258,9 +258,9 @@ namespace Explosive.Monsters
 			this.trailCurrentPos = new Vector2(this.Centre.X + 0.5f * num2, this.Centre.Y);
 			bool flag = true;
 			Vector2 vector = new Vector2(0f, -0.2f);
-			if (!this.al.Map.CheckSegment(this.trailCurrentPos + vector, new Vector2(this.trailCurrentPos.X + 8f * num2, this.Centre.Y) + vector, ref this.trailEndPos, ref zero))
+			if (!this.al.Map.CheckSegment(this.trailCurrentPos + vector, new Vector2(this.trailCurrentPos.X + FlamingRange * num2, this.Centre.Y) + vector, ref this.trailEndPos, ref zero))
 			{
-				this.trailEndPos = new Vector2(this.trailCurrentPos.X + 8f * num2, this.trailCurrentPos.Y);
+				this.trailEndPos = new Vector2(this.trailCurrentPos.X + FlamingRange * num2, this.trailCurrentPos.Y);
 			}
 			else if (Math.Abs(this.trailEndPos.X - this.trailCurrentPos.X) < Math.Abs(player.Centre.X - this.trailCurrentPos.X))
 			{
@@ -300,7 +300,7 @@ namespace Explosive.Monsters
 				{
 					if (trailLittleFlame2.next == null)
 					{
-						this.attackTime = 1.2f;
+						this.attackTime = AttackTotalTime;
 						break;
 					}
 					trailLittleFlame = trailLittleFlame2.next;
@@ -312,7 +312,7 @@ namespace Explosive.Monsters
 				this.al.PlaySound("FireTrail");
 				this.sndPlayed = true;
 			}
-			if (this.attackTime > 1.2f)
+			if (this.attackTime > AttackTotalTime)
 			{
 				this.attacking = false;
 				this.attackTime = 0f;
@@ -321,13 +321,13 @@ namespace Explosive.Monsters
 				this.firstFlame = null;
 				return;
 			}
-			if (this.attackTime > 0.4f)
+			if (this.attackTime > AttackIdleTime)
 			{
 				this.newFlameTick += dt;
 				// A flame is spawned every 0.04 s, each 0.5 units further on; passing trailEndPos
 				// drives the tick to float.MinValue so the loop stops and no more flames come this
 				// attack.
-				while (this.newFlameTick >= 0.04f)
+				while (this.newFlameTick >= FlamesDelay)
 				{
 					// Each flame lives 0.8 s and links itself behind the previous one.
 					Drake.TrailLittleFlame trailLittleFlame3 = new Drake.TrailLittleFlame(this.al, this.lastFlame, this.trailCurrentPos, 0.8000001f);
@@ -342,7 +342,7 @@ namespace Explosive.Monsters
 					{
 						this.newFlameTick = float.MinValue;
 					}
-					this.newFlameTick -= 0.04f;
+					this.newFlameTick -= FlamesDelay;
 				}
 			}
 		}

@@ -83,7 +83,7 @@ namespace Explosive.Monsters {
               Vector2 vector2 = Vector2.Normalize(this.al.Player.Centre - centre);
               this.al.AddObject(new FlamerFireBall(this.al, centre, vector2 * Utils.FRnd(6.5f, 7.5f)));
               this.al.PlaySound("FireBallShot");
-              this.shootTime = Utils.FRnd(1f, 2f);
+              this.shootTime = Utils.FRnd(MinShootDelay, MaxShootDelay);
             } else
               this.shootTime = Utils.FRnd(0.1f, 0.4f);
           }

@@ -50,7 +50,7 @@ namespace Explosive.Monsters {
       this.Health = 3;
       this.MaxHealth = 3;
       this.baseY = pos.Y;
-      this.phaseSpeed = Utils.GetRndVariant(6.28318548f, 0.5f);
+      this.phaseSpeed = Utils.GetRndVariant(BasePhaseSpeed, 0.5f);
       Vector2 anchor = new Vector2(60f, 35f);
       foreach (Animation.Frame frame in this.anim.frames) {
         frame.SetAnchorPoint(anchor);
@@ -91,13 +91,13 @@ namespace Explosive.Monsters {
       // Holds fire, retrying in 1 second, if the player is more than 14 units above, not steeply
       // above (normalized Y above -0.4), the 2 units above the muzzle are blocked, or the turret
       // is off screen.
-      if (num1 > 14f || vector1.Y > -0.4f || this.al.Map.CheckSegment(this.Centre, this.Centre + this.fireDirection * 2f) || !this.al.Map.IsInView(this.Centre)) {
+      if (num1 > FireDistance || vector1.Y > -0.4f || this.al.Map.CheckSegment(this.Centre, this.Centre + this.fireDirection * 2f) || !this.al.Map.IsInView(this.Centre)) {
         this.shootTime = 1f;
       } else {
         // Rockets always go in fireDirection (down), not toward the player; ShootPoint is the
         // muzzle's offset from the turret's current centre.
         this.al.AddObject(new Boss3.Rocket(this.al, this.Centre + this.ShootPoint, this.fireDirection));
-        this.shootTime = 2f;
+        this.shootTime = ShootDelay;
       }
     }
     public static void Load(ContentManager content) {

@@ -34,7 +34,7 @@ namespace Explosive.Monsters
 			this.RequestOnCollision = true;
 			// A gravity flag from the constructor lowers bouncing to 70%; flags added later with
 			// SetFlag leave BounceFactor unchanged.
-			if ((flags & 1u) != 0u)
+			if ((flags & (uint)Projectile.Flags.Gravity) != 0u)
 			{
 				this.BounceFactor = 0.7f;
 			}

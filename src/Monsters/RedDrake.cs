@@ -88,7 +88,7 @@ namespace Explosive.Monsters
 			}
 			else
 			{
-				if (Math.Abs(this.Centre.X - player.Centre.X) < 15f)
+				if (Math.Abs(this.Centre.X - player.Centre.X) < this.AttackRange)
 				{
 					RedDrake.RedDrakeBall obj = new RedDrake.RedDrakeBall(this.al, this.Centre, this.am);
 					this.al.AddObject(obj);
@@ -158,7 +158,7 @@ namespace Explosive.Monsters
 				{
 					this.velocity.Y = this.TargetVelocity.Y * (float)Math.Sign(this.velocity.Y);
 				}
-				this.velocity.X = 6f * (float)Math.Sign(this.velocity.X);
+				this.velocity.X = MaxVelocityX * Math.Sign(this.velocity.X);
 			}
 			public static void Load(ContentManager content)
 			{

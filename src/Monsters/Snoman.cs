@@ -288,7 +288,7 @@ namespace Explosive.Monsters
                     else
                     {
                         // On failure the next attempt is four seconds away.
-                        meltDelay = 4.0f;
+                        meltDelay = MaxMeltDownDelay;
                     }
                 }
 

@@ -66,7 +66,7 @@ namespace Explosive.Monsters {
       // Attacks only if the player is more than 3 units below, within 15 units, and the cooldown
       // of 1.5 to 3 seconds has run out.
       if (this.attackTime <= 0f && this.Centre.Y - this.al.Player.Centre.Y > 3f && Vector2.Distance(this.Centre, this.al.Player.Centre) < 15f) {
-        this.attackTime = Utils.FRnd(1.5f, 3f);
+        this.attackTime = Utils.FRnd(MinAttackDelay, MaxAttackDelay);
         this.SetMainAnimation(this.attackAnim);
       }
     }
@@ -156,7 +156,7 @@ namespace Explosive.Monsters {
           if (this.cloud.al.Map.CheckSegmentSwept(this.cloud.Centre, vector2, 1f, ref intersect, ref normal, ref l))
             vector2 = intersect + normal * 1.0001f;
           this.pathLen = Vector2.Distance(vector2, this.cloud.Centre);
-          this.direction = picked * 8f;
+          this.direction = picked * MovingSpeed;
           this.cloud.am = this.direction;
           this.destinationPoint = vector2;
           // flag is set on the first pass, so a single direction is always chosen; the removal
