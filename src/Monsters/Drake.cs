@@ -45,8 +45,8 @@ namespace Explosive.Monsters
 		public Drake(Game1 g, Texture2D tex, Vector2 pos) : base(g, tex)
 		{
 			this.Centre = pos;
-			int num = tex.Height;
-			this.idle = new Animation(tex, new Rectangle(0, 0, num, num), Animation.Flags.Loop | Animation.Flags.PixelAnchor);
+			int size = tex.Height;
+			this.idle = new Animation(tex, new Rectangle(0, 0, size, size), Animation.Flags.Loop | Animation.Flags.PixelAnchor);
 			this.idle.AddSimpleSequence(1, 0.1f);
 			this.walk = new Animation(this.idle, Animation.Flags.Loop | Animation.Flags.PixelAnchor);
 			this.walk.AddFrame(1, 0.04f);
@@ -65,7 +65,7 @@ namespace Explosive.Monsters
 			// walk in lockstep.
 			this.MaxSpeed = BaseSpeed + Utils.FRnd(0f, 0.6f);
 			this.Speed = this.MaxSpeed;
-			this.SetDirection(new Vector2((float)Utils.RandomDir(), 0f));
+			this.SetDirection(new Vector2(Utils.RandomDir(), 0f));
 			this.SetMainAnimation(this.walk);
 			this.Radius = 0.5f;
 			this.MaxHealth = 1;
@@ -90,20 +90,20 @@ namespace Explosive.Monsters
 			}
 			// Remembers whether the drake was airborne last frame, so landing can be detected
 			// below.
-			bool flag = this.flying;
+			bool wasFlying = this.flying;
 			this.CheckFlying(dt);
 			if (this.flying)
 			{
 				this.attacking = false;
 				if (this.velocity.X != 0f)
 				{
-					this.am.X = (float)Math.Sign(this.velocity.X);
+					this.am.X = Math.Sign(this.velocity.X);
 				}
 				this.CheckStruggle(dt, this.walk, 8f);
 			}
 			else
 			{
-				if (flag)
+				if (wasFlying)
 				{
 					// On landing, walking speed restarts from the horizontal speed it carried,
 					// capped at MaxSpeed, and turning toward the player is held off for one
@@ -167,7 +167,7 @@ namespace Explosive.Monsters
 		{
 			get
 			{
-				return (float)Math.Sign(this.am.X);
+				return Math.Sign(this.am.X);
 			}
 		}
 		/// <summary>
@@ -181,8 +181,8 @@ namespace Explosive.Monsters
 				if (current != this && current is Drake)
 				{
 					Drake drake = current as Drake;
-					Vector2 vector = current.Centre - this.Centre;
-					if (Math.Abs(current.Centre.Y - this.Centre.Y) < this.Radius && !drake.attacking && Math.Abs(vector.X) < 2f && this.Direction == drake.Direction && Math.Sign(vector.X) == (int)this.Direction)
+					Vector2 toOther = current.Centre - this.Centre;
+					if (Math.Abs(current.Centre.Y - this.Centre.Y) < this.Radius && !drake.attacking && Math.Abs(toOther.X) < 2f && this.Direction == drake.Direction && Math.Sign(toOther.X) == (int)this.Direction)
 					{
 						this.Speed = this.MaxSpeed * 0.2f;
 						break;
@@ -192,16 +192,16 @@ namespace Explosive.Monsters
 		}
 		private void CheckLedge(float dt)
 		{
-			Vector2 vector = Vector2.Zero;
-			Vector2 vector2 = Vector2.Zero;
+			Vector2 newPos = Vector2.Zero;
+			Vector2 surfaceNormal = Vector2.Zero;
 			Vector2 centre = this.Centre;
 			// Probes only the step this frame will cover; an unwalkable step (wall or ledge) makes
 			// the drake turn back.
 			Vector2 to = this.Centre + this.am * this.Speed * dt;
-			if (this.IsWalkable(centre, to, ref vector, ref vector2))
+			if (this.IsWalkable(centre, to, ref newPos, ref surfaceNormal))
 			{
-				this.velocity = this.CalculateWalkVelocity(this.am, this.Speed, vector2, this.SlopeEffectRatio);
-				this.Centre = vector;
+				this.velocity = this.CalculateWalkVelocity(this.am, this.Speed, surfaceNormal, this.SlopeEffectRatio);
+				this.Centre = newPos;
 				return;
 			}
 			this.TurnAround();
@@ -220,15 +220,15 @@ namespace Explosive.Monsters
 		protected virtual void CheckAttack()
 		{
 			Player player = this.al.Player;
-			Vector2 zero = Vector2.Zero;
+			Vector2 hitNormal = Vector2.Zero;
 			// Attacks only when the player is within half a unit vertically; the reach is 8 units
 			// when facing the player and 24 when facing away.
 			if (Math.Abs(this.Centre.Y - player.Centre.Y) >= 0.5f)
 			{
 				return;
 			}
-			float num = this.IsFacingPlayer() ? FlamingRange : 24f;
-			if (Math.Abs(this.Centre.X - player.Centre.X) >= num)
+			float reach = this.IsFacingPlayer() ? FlamingRange : 24f;
+			if (Math.Abs(this.Centre.X - player.Centre.X) >= reach)
 			{
 				return;
 			}
@@ -245,32 +245,32 @@ namespace Explosive.Monsters
 					}
 				}
 			}
-			float num2 = (float)Math.Sign(player.Centre.X - this.Centre.X);
+			float playerSide = Math.Sign(player.Centre.X - this.Centre.X);
 			// Facing away is only accepted when the player is within 3 units; the drake then snaps
 			// round to face them below.
-			if (num2 != (float)Math.Sign(this.am.X) && Math.Abs(player.Centre.X - this.Centre.X) > 3f)
+			if (playerSide != Math.Sign(this.am.X) && Math.Abs(player.Centre.X - this.Centre.X) > 3f)
 			{
 				return;
 			}
 			// The trail starts half a unit in front of the drake and is traced 0.2 units above its
 			// centre for at most 8 units; it is cancelled when a wall stops it short of the
 			// player.
-			this.trailCurrentPos = new Vector2(this.Centre.X + 0.5f * num2, this.Centre.Y);
-			bool flag = true;
-			Vector2 vector = new Vector2(0f, -0.2f);
-			if (!this.al.Map.CheckSegment(this.trailCurrentPos + vector, new Vector2(this.trailCurrentPos.X + FlamingRange * num2, this.Centre.Y) + vector, ref this.trailEndPos, ref zero))
+			this.trailCurrentPos = new Vector2(this.Centre.X + 0.5f * playerSide, this.Centre.Y);
+			bool trailReachesPlayer = true;
+			Vector2 traceOffset = new Vector2(0f, -0.2f);
+			if (!this.al.Map.CheckSegment(this.trailCurrentPos + traceOffset, new Vector2(this.trailCurrentPos.X + FlamingRange * playerSide, this.Centre.Y) + traceOffset, ref this.trailEndPos, ref hitNormal))
 			{
-				this.trailEndPos = new Vector2(this.trailCurrentPos.X + FlamingRange * num2, this.trailCurrentPos.Y);
+				this.trailEndPos = new Vector2(this.trailCurrentPos.X + FlamingRange * playerSide, this.trailCurrentPos.Y);
 			}
 			else if (Math.Abs(this.trailEndPos.X - this.trailCurrentPos.X) < Math.Abs(player.Centre.X - this.trailCurrentPos.X))
 			{
-				flag = false;
+				trailReachesPlayer = false;
 			}
-			if (!flag)
+			if (!trailReachesPlayer)
 			{
 				return;
 			}
-			this.am = new Vector2(num2, 0f);
+			this.am = new Vector2(playerSide, 0f);
 			this.attacking = true;
 			this.attackTime = 0f;
 			this.newFlameTick = 0f;
@@ -295,15 +295,15 @@ namespace Explosive.Monsters
 			// reaches lastFlame, the attack ends at once.
 			if (this.firstFlame != null)
 			{
-				Drake.TrailLittleFlame trailLittleFlame;
-				for (Drake.TrailLittleFlame trailLittleFlame2 = this.firstFlame; trailLittleFlame2 != this.lastFlame; trailLittleFlame2 = trailLittleFlame)
+				Drake.TrailLittleFlame nextFlame;
+				for (Drake.TrailLittleFlame flame = this.firstFlame; flame != this.lastFlame; flame = nextFlame)
 				{
-					if (trailLittleFlame2.next == null)
+					if (flame.next == null)
 					{
 						this.attackTime = AttackTotalTime;
 						break;
 					}
-					trailLittleFlame = trailLittleFlame2.next;
+					nextFlame = flame.next;
 				}
 			}
 			this.attackTime += dt;
@@ -330,15 +330,15 @@ namespace Explosive.Monsters
 				while (this.newFlameTick >= FlamesDelay)
 				{
 					// Each flame lives 0.8 s and links itself behind the previous one.
-					Drake.TrailLittleFlame trailLittleFlame3 = new Drake.TrailLittleFlame(this.al, this.lastFlame, this.trailCurrentPos, 0.8000001f);
-					this.al.AddObject(trailLittleFlame3);
-					this.lastFlame = trailLittleFlame3;
+					Drake.TrailLittleFlame newFlame = new Drake.TrailLittleFlame(this.al, this.lastFlame, this.trailCurrentPos, 0.8000001f);
+					this.al.AddObject(newFlame);
+					this.lastFlame = newFlame;
 					if (this.firstFlame == null)
 					{
-						this.firstFlame = trailLittleFlame3;
+						this.firstFlame = newFlame;
 					}
 					this.trailCurrentPos.X += this.am.X * 0.5f;
-					if ((float)Math.Sign(this.trailEndPos.X - this.trailCurrentPos.X) != this.am.X)
+					if (Math.Sign(this.trailEndPos.X - this.trailCurrentPos.X) != this.am.X)
 					{
 						this.newFlameTick = float.MinValue;
 					}
