@@ -17,11 +17,11 @@ namespace Explosive.Monsters
 		private float AttackRangeY = 12f;
 		private float attackDelay;
 		private static Texture2D _texture;
-		public RedDrake(Game1 g, Microsoft.Xna.Framework.Vector2 pos) : base(g, RedDrake._texture, pos)
+		public RedDrake(Game1 g, Vector2 pos) : base(g, RedDrake._texture, pos)
 		{
 			this.FlameReloadTime = 2.5f;
 			int height = RedDrake._texture.Height;
-			this.animRolling = new Animation(RedDrake._texture, new Microsoft.Xna.Framework.Rectangle(RedDrake._texture.Width - height, 0, height, height), Animation.Flags.Loop);
+			this.animRolling = new Animation(RedDrake._texture, new Rectangle(RedDrake._texture.Width - height, 0, height, height), Animation.Flags.Loop);
 			this.animRolling.AddSimpleFrame(1f);
 			this.MaxHealth = 1;
 			this.Health = 1;
@@ -36,17 +36,16 @@ namespace Explosive.Monsters
 		}
 		/// <summary>
 		/// Sight needs the player within 20 by 12 units and the drake on screen. A blocked straight
-		/// line may be replaced by a path that drops 2 units, runs across and comes back up.
+		/// line may be replaced by a path that rises 2 units, runs across and comes back down.
 		/// </summary>
 		private bool SeePlayer()
 		{
 			Player player = this.al.Player;
-			Vector2 v = player.Centre;
-			Vector2 v2 = this.Centre;
-			float num = Vector2.Distance(this.al.Player.Centre, this.Centre);
-			float num2 = Math.Abs(v2.X - v.X);
-			float num3 = Math.Abs(v2.Y - v.Y);
-			if (num2 >= this.AttackRangeX || num3 > this.AttackRangeY)
+			Vector2 playerPos = player.Centre;
+			Vector2 pos = this.Centre;
+			float dx = Math.Abs(pos.X - playerPos.X);
+			float dy = Math.Abs(pos.Y - playerPos.Y);
+			if (dx >= this.AttackRangeX || dy > this.AttackRangeY)
 			{
 				return false;
 			}
@@ -54,13 +53,13 @@ namespace Explosive.Monsters
 			{
 				return false;
 			}
-			if (!this.al.Map.CheckSegment(v2, v))
+			if (!this.al.Map.CheckSegment(pos, playerPos))
 			{
 				return true;
 			}
-			Vector2 v3 = new Vector2(v2.X, v2.Y + 2f);
-			Vector2 v4 = new Vector2(v.X, v3.Y);
-			return !this.al.Map.CheckSegment(v2, v3) && !this.al.Map.CheckSegment(v3, v4) && !this.al.Map.CheckSegment(v4, v);
+			Vector2 raised = new Vector2(pos.X, pos.Y + 2f);
+			Vector2 raisedAtPlayer = new Vector2(playerPos.X, raised.Y);
+			return !this.al.Map.CheckSegment(pos, raised) && !this.al.Map.CheckSegment(raised, raisedAtPlayer) && !this.al.Map.CheckSegment(raisedAtPlayer, playerPos);
 		}
 		protected override void CheckAttack()
 		{
@@ -69,7 +68,6 @@ namespace Explosive.Monsters
 				return;
 			}
 			Player player = this.al.Player;
-			Vector2 vector = Vector2.Zero;
 			Utils.SafeNormalize(this.al.Player.Centre, this.Centre);
 			if (!this.SeePlayer())
 			{
@@ -122,17 +120,17 @@ namespace Explosive.Monsters
 			private static Animation initAnim;
 			private static Animation explodeAnim;
 			private static Texture2D texture;
-			public RedDrakeBall(Game1 g, Microsoft.Xna.Framework.Vector2 pos, Microsoft.Xna.Framework.Vector2 dir) : base(g, pos, new Microsoft.Xna.Framework.Vector2(dir.X * 7f, 12f), 0.4f, 0u)
+			public RedDrakeBall(Game1 g, Vector2 pos, Vector2 dir) : base(g, pos, new Vector2(dir.X * 7f, 12f), 0.4f, 0u)
 			{
 				int height = RedDrake.RedDrakeBall.texture.Height;
 				// The animations are static and rebuilt by every new ball, so all balls share the
 				// latest instances.
-				RedDrake.RedDrakeBall.initAnim = new Animation(RedDrake.RedDrakeBall.texture, new Microsoft.Xna.Framework.Rectangle(0, 0, height, height), default(Animation.Flags));
+				RedDrake.RedDrakeBall.initAnim = new Animation(RedDrake.RedDrakeBall.texture, new Rectangle(0, 0, height, height), Animation.Flags.None);
 				RedDrake.RedDrakeBall.initAnim.AddSimpleSequence(4, 0.03f);
-				RedDrake.RedDrakeBall.anim = new Animation(RedDrake.RedDrakeBall.texture, new Microsoft.Xna.Framework.Rectangle(0, 0, height, height), Animation.Flags.Loop);
+				RedDrake.RedDrakeBall.anim = new Animation(RedDrake.RedDrakeBall.texture, new Rectangle(0, 0, height, height), Animation.Flags.Loop);
 				RedDrake.RedDrakeBall.anim.AddFrame(4, 0.1f);
 				RedDrake.RedDrakeBall.anim.RotationSpeed = 24f;
-				RedDrake.RedDrakeBall.explodeAnim = new Animation(RedDrake.RedDrakeBall.texture, new Microsoft.Xna.Framework.Rectangle(0, 0, height, height), default(Animation.Flags));
+				RedDrake.RedDrakeBall.explodeAnim = new Animation(RedDrake.RedDrakeBall.texture, new Rectangle(0, 0, height, height), Animation.Flags.None);
 				RedDrake.RedDrakeBall.explodeAnim.AddFrame(3, 0.1f);
 				RedDrake.RedDrakeBall.explodeAnim.AddFrame(2, 0.1f);
 				RedDrake.RedDrakeBall.explodeAnim.AddFrame(1, 0.1f);
@@ -141,14 +139,14 @@ namespace Explosive.Monsters
 				// The velocity passed to the base constructor becomes TargetVelocity when the
 				// intro animation runs, and the ball launches with that after the intro; this
 				// value only covers the intro.
-				this.Velocity = new Microsoft.Xna.Framework.Vector2(dir.X * 4f, 1f);
+				this.Velocity = new Vector2(dir.X * 4f, 1f);
 				this.SetFlag(Projectile.Flags.Bounce);
 				this.SetFlag(Projectile.Flags.Gravity);
 				this.BounceFactor = 1f;
 				this.LifeTime = 3f;
 				this.CollidesWithBasicExplosion = true;
 			}
-			public override void OnLevelTouch(Microsoft.Xna.Framework.Vector2 point, Microsoft.Xna.Framework.Vector2 normal)
+			public override void OnLevelTouch(Vector2 point, Vector2 normal)
 			{
 				base.OnLevelTouch(point, normal);
 				// Each bounce loses 20% vertical speed but never drops below TargetVelocity.Y
@@ -156,7 +154,7 @@ namespace Explosive.Monsters
 				this.velocity.Y = this.velocity.Y * 0.8f;
 				if (Math.Abs(this.velocity.Y) < this.TargetVelocity.Y)
 				{
-					this.velocity.Y = this.TargetVelocity.Y * (float)Math.Sign(this.velocity.Y);
+					this.velocity.Y = this.TargetVelocity.Y * Math.Sign(this.velocity.Y);
 				}
 				this.velocity.X = MaxVelocityX * Math.Sign(this.velocity.X);
 			}
