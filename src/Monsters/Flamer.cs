@@ -59,29 +59,29 @@ namespace Explosive.Monsters {
       if (this.shootTime > 0f)
         this.shootTime -= dt;
       if (!this.flying && this.IsInHotSpot()) {
-        Vector2 overhang = Vector2.Zero;
-        Vector2 collVec = Vector2.Zero;
+        Vector2 newPos = Vector2.Zero;
+        Vector2 surfaceNormal = Vector2.Zero;
         // If the next step is not walkable the enemy turns around, and no shot is taken that
         // frame.
-        if (this.IsWalkable(this.Centre, this.Centre + this.am * this.Speed * dt, ref overhang, ref collVec)) {
-          this.traveled += Vector2.Distance(this.Centre, overhang);
+        if (this.IsWalkable(this.Centre, this.Centre + this.am * this.Speed * dt, ref newPos, ref surfaceNormal)) {
+          this.traveled += Vector2.Distance(this.Centre, newPos);
           // A small flame is dropped every 0.4 units walked, raised 0.25 above the centre.
           if (this.traveled >= 0.4f) {
             this.traveled = 0.0f;
             this.al.AddObject(new LittleFlame(this.al, this.Centre - new Vector2(0.0f, 0.25f), 1.5f));
           }
-          this.Centre = overhang;
+          this.Centre = newPos;
           if (this.shootTime <= 0f) {
             Vector2 centre = this.Centre;
             // Fire origin is 0.5 below the centre, and the range and line-of-sight checks use that
             // origin.
             centre.Y += 0.5f;
-            float num1 = Vector2.Distance(centre, this.al.Player.Centre);
+            float dist = Vector2.Distance(centre, this.al.Player.Centre);
             // Shoots only at distances between 4 and 15, while on screen and with a clear line;
             // otherwise it checks again after 0.1 to 0.4 seconds.
-            if (num1 > 4f && num1 < 15f && (this.al.Map.IsInView(this.Centre) && !this.al.Map.CheckSegment(centre, this.al.Player.Centre))) {
-              Vector2 vector2 = Vector2.Normalize(this.al.Player.Centre - centre);
-              this.al.AddObject(new FlamerFireBall(this.al, centre, vector2 * Utils.FRnd(6.5f, 7.5f)));
+            if (dist > 4f && dist < 15f && (this.al.Map.IsInView(this.Centre) && !this.al.Map.CheckSegment(centre, this.al.Player.Centre))) {
+              Vector2 dir = Vector2.Normalize(this.al.Player.Centre - centre);
+              this.al.AddObject(new FlamerFireBall(this.al, centre, dir * Utils.FRnd(6.5f, 7.5f)));
               this.al.PlaySound("FireBallShot");
               this.shootTime = Utils.FRnd(MinShootDelay, MaxShootDelay);
             } else

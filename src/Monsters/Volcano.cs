@@ -44,10 +44,10 @@ namespace Explosive.Monsters {
       if (this.shootTime > 0f)
         this.shootTime -= dt;
       if (!this.flying && this.IsInHotSpot()) {
-        Vector2 overhang = Vector2.Zero;
-        Vector2 collVec = Vector2.Zero;
-        if (this.IsWalkable(this.Centre, this.Centre + this.am * this.Speed * dt, ref overhang, ref collVec)) {
-          this.Centre = overhang;
+        Vector2 newPos = Vector2.Zero;
+        Vector2 surfaceNormal = Vector2.Zero;
+        if (this.IsWalkable(this.Centre, this.Centre + this.am * this.Speed * dt, ref newPos, ref surfaceNormal)) {
+          this.Centre = newPos;
           if (this.shootTime <= 0f)
             this.Shoot();
         }
