@@ -6,8 +6,8 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace Explosive.Monsters {
   /// <summary>
-  /// Turret that moves horizontally, reversing at walls, and fires rockets straight up when the
-  /// player is above it.
+  /// Turret that moves horizontally, reversing at walls, and fires rockets straight down when the
+  /// player is below it.
   /// </summary>
   internal class MissileTurretMec : MonsterMec {
     private const float ShootDelay = 2f;
@@ -67,10 +67,10 @@ namespace Explosive.Monsters {
         return;
       }
       this.Centre += this.Velocity * dt;
-      Vector2 vector2 = new Vector2(this.Centre.X, this.baseY);
+      Vector2 probe = new Vector2(this.Centre.X, this.baseY);
       // Wall probe runs at baseY one radius ahead in the direction of travel; with zero horizontal
       // velocity the segment has no length.
-      if (this.al.Map.CheckSegment(vector2, vector2 + Vector2.UnitX * this.Radius * Math.Sign(this.Velocity.X))) {
+      if (this.al.Map.CheckSegment(probe, probe + Vector2.UnitX * this.Radius * Math.Sign(this.Velocity.X))) {
         this.Velocity = -this.Velocity;
       }
       this.shootTime -= dt;
@@ -82,16 +82,16 @@ namespace Explosive.Monsters {
     private void UpdateRotation(float dt) {
     }
     private void Shoot() {
-      Vector2 vector2 = this.al.Player.Centre - this.Centre;
-      float num1 = this.Centre.Y - this.al.Player.Centre.Y;
-      Vector2 vector1 = Vector2.UnitX;
-      if (vector2.Length() > 0f) {
-        vector1 = Vector2.Normalize(vector2);
+      Vector2 toPlayer = this.al.Player.Centre - this.Centre;
+      float heightAbovePlayer = this.Centre.Y - this.al.Player.Centre.Y;
+      Vector2 dir = Vector2.UnitX;
+      if (toPlayer.Length() > 0f) {
+        dir = Vector2.Normalize(toPlayer);
       }
-      // Holds fire, retrying in 1 second, if the player is more than 14 units above, not steeply
-      // above (normalized Y above -0.4), the 2 units above the muzzle are blocked, or the turret
+      // Holds fire, retrying in 1 second, if the player is more than 14 units below, not steeply
+      // below (normalized Y above -0.4), the 2 units below the muzzle are blocked, or the turret
       // is off screen.
-      if (num1 > FireDistance || vector1.Y > -0.4f || this.al.Map.CheckSegment(this.Centre, this.Centre + this.fireDirection * 2f) || !this.al.Map.IsInView(this.Centre)) {
+      if (heightAbovePlayer > FireDistance || dir.Y > -0.4f || this.al.Map.CheckSegment(this.Centre, this.Centre + this.fireDirection * 2f) || !this.al.Map.IsInView(this.Centre)) {
         this.shootTime = 1f;
       } else {
         // Rockets always go in fireDirection (down), not toward the player; ShootPoint is the
