@@ -32,8 +32,8 @@ namespace Explosive.Monsters
 			Animation animation = new Animation(LittleFlame.tex, new Rectangle(0, 0, LittleFlame.tex.Height, LittleFlame.tex.Height), Animation.Flags.Loop);
 			// The texture is one row of square frames, so the frame count is width divided by
 			// height.
-			int num = LittleFlame.tex.Width / LittleFlame.tex.Height;
-			animation.AddSimpleSequence(num, 0.05f);
+			int frameCount = LittleFlame.tex.Width / LittleFlame.tex.Height;
+			animation.AddSimpleSequence(frameCount, 0.05f);
 			this.lifetime = time;
 			this.totalLifetime = time;
 			this.SetMainAnimation(animation);
@@ -71,17 +71,17 @@ namespace Explosive.Monsters
 			// 0.1 s left, scale is 0.4. It cannot harm the player during fade-in or fade-out.
 			if (this.lifetime < 0.25f)
 			{
-				float num = this.lifetime * 4f;
-				this.ScaleSprite(num);
-				this.Centre = new Vector2(this.Centre.X, this.originalY - 0.25f + num / 4f);
+				float scale = this.lifetime * 4f;
+				this.ScaleSprite(scale);
+				this.Centre = new Vector2(this.Centre.X, this.originalY - 0.25f + scale / 4f);
 				this.CheckSmoke();
 				return;
 			}
 			if (this.lifetime > this.totalLifetime - this.fadeinTime)
 			{
-				float num2 = (this.totalLifetime - this.lifetime) / this.fadeinTime;
-				this.ScaleSprite(num2);
-				this.Centre = new Vector2(this.Centre.X, this.originalY - 0.25f + num2 / 4f);
+				float scale = (this.totalLifetime - this.lifetime) / this.fadeinTime;
+				this.ScaleSprite(scale);
+				this.Centre = new Vector2(this.Centre.X, this.originalY - 0.25f + scale / 4f);
 				return;
 			}
 			if (Vector2.Distance(this.al.Player.Centre, this.Centre) < this.al.Player.Radius + this.Radius)

@@ -84,7 +84,7 @@ namespace Explosive.Monsters
 		public override void Update(float dt)
 		{
 			// The position before the move is kept so the sweep covers the whole step.
-			Vector2 centre = this.Centre;
+			Vector2 startCentre = this.Centre;
 			base.Update(dt);
 			if (this.HasFlag(Projectile.Flags.Gravity))
 			{
@@ -120,24 +120,24 @@ namespace Explosive.Monsters
 					this.Velocity = this.TargetVelocity;
 					return;
 				}
-				Vector2 zero = Vector2.Zero;
-				Vector2 zero2 = Vector2.Zero;
-				float num = 0f;
-				Vector2 normalized = Utils.GetNormalized(this.Velocity);
-				if (!this.al.Map.CheckSegmentSwept(centre, this.Centre, this.Radius, ref zero, ref zero2, ref num))
+				Vector2 hitPoint = Vector2.Zero;
+				Vector2 hitNormal = Vector2.Zero;
+				float hitAlpha = 0f;
+				Vector2 dir = Utils.GetNormalized(this.Velocity);
+				if (!this.al.Map.CheckSegmentSwept(startCentre, this.Centre, this.Radius, ref hitPoint, ref hitNormal, ref hitAlpha))
 				{
 					return;
 				}
 				// Pushes the projectile just off the surface along the normal so the next sweep
 				// does not hit the same surface.
-				this.Centre = zero + zero2 * (this.Radius + 0.0001f);
+				this.Centre = hitPoint + hitNormal * (this.Radius + 0.0001f);
 				if (this.HasFlag(Projectile.Flags.Bounce))
 				{
 					// Reflects the direction about the normal with a small random variation;
 					// velocity size is kept exactly when BounceFactor is 1.
-					normalized = Vector2.Normalize(normalized - zero2 * Utils.FRnd(1.95f, 2.05f) * Vector2.Dot(normalized, zero2));
-					this.Velocity = normalized * this.Velocity.Length() * Utils.GetRndVariant(this.BounceFactor, (this.BounceFactor == 1f) ? 0f : 0.05f);
-					this.OnLevelTouch(zero, zero2);
+					dir = Vector2.Normalize(dir - hitNormal * Utils.FRnd(1.95f, 2.05f) * Vector2.Dot(dir, hitNormal));
+					this.Velocity = dir * this.Velocity.Length() * Utils.GetRndVariant(this.BounceFactor, (this.BounceFactor == 1f) ? 0f : 0.05f);
+					this.OnLevelTouch(hitPoint, hitNormal);
 					return;
 				}
 				this.Explode();
