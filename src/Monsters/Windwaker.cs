@@ -136,7 +136,7 @@ namespace Explosive.Monsters {
 
       public override void OnEnter() {
         base.OnEnter();
-        bool flag = false;
+        bool picked = false;
         this.vectors.Clear();
         this.vectors.Add(Vector2.UnitX);
         this.vectors.Add(Vector2.UnitY);
@@ -145,28 +145,28 @@ namespace Explosive.Monsters {
         // is not close.
         if (this.AbsDistanceX() >= 10f || this.DistanceY() >= 6f)
           this.vectors.Add(-Vector2.UnitY);
-        while (!flag) {
+        while (!picked) {
           Vector2 intersect = Vector2.Zero;
           Vector2 normal = Vector2.Zero;
-          float l = 0;
-          Vector2 picked = this.PickRandom(this.vectors);
-          Vector2 vector2 = this.cloud.Centre + picked * Utils.FRnd(2f, 4f);
+          float hitAlpha = 0;
+          Vector2 dir = this.PickRandom(this.vectors);
+          Vector2 dest = this.cloud.Centre + dir * Utils.FRnd(2f, 4f);
           // The swept collision check uses radius 1; the endpoint is moved just off the hit
           // surface along its normal so the cloud stops short of it.
-          if (this.cloud.al.Map.CheckSegmentSwept(this.cloud.Centre, vector2, 1f, ref intersect, ref normal, ref l))
-            vector2 = intersect + normal * 1.0001f;
-          this.pathLen = Vector2.Distance(vector2, this.cloud.Centre);
-          this.direction = picked * MovingSpeed;
+          if (this.cloud.al.Map.CheckSegmentSwept(this.cloud.Centre, dest, 1f, ref intersect, ref normal, ref hitAlpha))
+            dest = intersect + normal * 1.0001f;
+          this.pathLen = Vector2.Distance(dest, this.cloud.Centre);
+          this.direction = dir * MovingSpeed;
           this.cloud.am = this.direction;
-          this.destinationPoint = vector2;
-          // flag is set on the first pass, so a single direction is always chosen; the removal
+          this.destinationPoint = dest;
+          // picked is set on the first pass, so a single direction is always chosen; the removal
           // below is used only by that one pass.
-          flag = true;
-          if (picked == -Vector2.UnitX)
+          picked = true;
+          if (dir == -Vector2.UnitX)
             this.cloud.faceLeft = true;
-          else if (picked == Vector2.UnitX)
+          else if (dir == Vector2.UnitX)
             this.cloud.faceLeft = false;
-          this.vectors.Remove(picked);
+          this.vectors.Remove(dir);
           if (this.vectors.Count == 0)
             return;
         }
