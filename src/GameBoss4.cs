@@ -79,14 +79,14 @@ namespace Explosive {
         this.showResults = true;
         this.timer = 10f;
         this.UpdateFunc = new UpdateDelegate(this.Update_End);
-        int num = QuickGems;
+        int numGems = QuickGems;
         // Full 10 gems up to 70 seconds, then 9 minus one per 5 seconds over: 80 s gives 7, and
         // 115 s or more gives none.
         if (this.fightTime > MaxFightTime) {
-          num = 9 - (int)((this.fightTime - MaxFightTime) / 5f);
+          numGems = 9 - (int)((this.fightTime - MaxFightTime) / 5f);
         }
-        if (num > 0) {
-          this.game.bonusManager.SpawnSpecialGem((int)GemBonus.SpecialGem.Time, this.boss.GetBonusSpawnPoint(), num);
+        if (numGems > 0) {
+          this.game.bonusManager.SpawnSpecialGem((int)GemBonus.SpecialGem.Time, this.boss.GetBonusSpawnPoint(), numGems);
         }
         // Flawless bonus only if both health and lives still match their starting values.
         if (this.game.Player.health == this.startingHealth && this.game.Player.Lives == this.startingLives) {
