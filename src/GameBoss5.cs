@@ -499,7 +499,7 @@ namespace Explosive
 					return new Flamer(game,pos);
 			}
 		}
-		void ShootFlamer()
+		void SpawnMonster()
 		{
 			Vector2 pos = tmpSpawnPos;
 			Monster m = GetRndMonster(pos);
@@ -517,7 +517,7 @@ namespace Explosive
 			tmpSpawnPos = GetRndSpawn();
 			BigSpawn spawn = new BigSpawn(game, tmpSpawnPos, 12, 15, 0.1f, 1, 0.5f);
 			spawn.SparksScale = 0.5f;
-			spawn.OnBubbleFull = ShootFlamer;
+			spawn.OnBubbleFull = SpawnMonster;
 			game.AddEffect(spawn);
 		}
 		void ShootRedDrakeFireballs()
