@@ -124,12 +124,12 @@ namespace Explosive.Monsters
                 {
                     // Bullets start 0.8 below the centre and are aimed at the player at
                     // BulletSpeed.
-                    Vector2 distance = Centre + new Vector2(0, -0.8f);
-                    Vector2 trajetory = Utils.SafeNormalize(this.al.Player.Centre - distance) * BulletSpeed;
+                    Vector2 muzzle = Centre + new Vector2(0, -0.8f);
+                    Vector2 trajectory = Utils.SafeNormalize(this.al.Player.Centre - muzzle) * BulletSpeed;
 
-                    PurpleBullet b = new PurpleBullet(this.al, distance, trajetory);
+                    PurpleBullet b = new PurpleBullet(this.al, muzzle, trajectory);
 
-                    PlayBlobSound(distance);
+                    PlayBlobSound(muzzle);
 
                     this.al.AddObject(b);
                 }

@@ -89,15 +89,15 @@ namespace Explosive.Monsters
 
             if (!flying && IsInHotSpot())
             {
-                Vector2 walkDir = Vector2.Zero, slope = Vector2.Zero;
+                Vector2 newPos = Vector2.Zero, slope = Vector2.Zero;
                 Vector2 next = Centre + am * Speed * dt;
 
-                if(IsWalkable(Centre, next, ref walkDir, ref slope))
+                if(IsWalkable(Centre, next, ref newPos, ref slope))
                 {
                     // Velocity is computed from the intended direction, while Centre snaps to the
                     // walkable point found.
                     velocity = CalculateWalkVelocity(am, this.Speed, slope, SlopeEffectRatio);
-                    Centre = walkDir;
+                    Centre = newPos;
                     DodgeBombs();
                     SeekPlayer();
 
