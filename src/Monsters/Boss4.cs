@@ -78,7 +78,6 @@ namespace Explosive.Monsters
                 element = newEl;
             }
 
-            int s = headTexture.Height;            
             idleAnim = new Animation(headTexture, new Rectangle(0, 0, headTexture.Height, headTexture.Height), Animation.Flags.Loop);
             idleAnim.AddSimpleSequence(1, 0.05f);
             SetMainAnimation(idleAnim);
