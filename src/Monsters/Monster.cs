@@ -473,7 +473,7 @@ namespace Explosive.Monsters
         /// <param name="b">to point B</param>
         /// <param name="intersect">intersection vector (used by other objects</param>
         /// <returns></returns>
-        protected bool CheckFlightSegment(Vector2 a, Microsoft.Xna.Framework.Vector2 b, ref Vector2 intersect)
+        protected bool CheckFlightSegment(Vector2 a, Vector2 b, ref Vector2 intersect)
         {
             Vector2 p2 = Vector2.Zero;
             float dist = 0.0f;
@@ -484,17 +484,17 @@ namespace Explosive.Monsters
             int subdivideLevel = (int)Math.Ceiling(distFull / Radius * 2);
             float distPart = distFull / subdivideLevel;
 
-            Vector2 deltaVariant = Vector2.Normalize(b - a) * distPart;
-            Vector2 deltaPredict = a;
+            Vector2 step = Vector2.Normalize(b - a) * distPart;
+            Vector2 probe = a;
             for (int i = 0; i < subdivideLevel; i++)
             {
-                deltaPredict += deltaVariant;
-                if (this.al.Map.GetNearestSegment(deltaPredict, Radius, ref p2, ref dist) != null)
+                probe += step;
+                if (this.al.Map.GetNearestSegment(probe, Radius, ref p2, ref dist) != null)
                 {
                     return false;
                 }
                 // Intersect ends at the last sample found clear of walls before any blocked one.
-                intersect = deltaPredict;
+                intersect = probe;
             }
             return true;
         }
