@@ -58,13 +58,13 @@ namespace Explosive
         }
 
 
-        public void Draw(Microsoft.Xna.Framework.GraphicsDeviceManager graphics, Microsoft.Xna.Framework.Graphics.SpriteBatch batch)
+        public void Draw(GraphicsDeviceManager graphics, SpriteBatch batch)
         {
 
         }
 
 
-        public void DrawHud(Microsoft.Xna.Framework.GraphicsDeviceManager graphics, Microsoft.Xna.Framework.Graphics.SpriteBatch batch)
+        public void DrawHud(GraphicsDeviceManager graphics, SpriteBatch batch)
         {
             if (showResults)
             {
