@@ -124,7 +124,7 @@ namespace Explosive.Monsters
                     // If start and end coincide this normalises a zero vector, but the loop below
                     // does not run then, because the distance is already under one unit.
                     Vector2 dir = Vector2.Normalize(endPoint - startPoint);
-                    Vector2 pendicular = Utils.GetVector2Normal(dir);
+                    Vector2 perpendicular = Utils.GetVector2Normal(dir);
 
                     // генерим точки
                     Vector2 p = startPoint;
@@ -143,7 +143,7 @@ namespace Explosive.Monsters
                         if (Vector2.Distance(startPoint, p) < RampHeigt)
                             w = AreaWidth * Vector2.Distance(startPoint, p) / RampHeigt;
 
-                        points[i] = p + pendicular * Utils.FRnd(-w * 0.5f, w * 0.5f);
+                        points[i] = p + perpendicular * Utils.FRnd(-w * 0.5f, w * 0.5f);
                         // Each segment direction is stored at the index of its starting point; the
                         // last slot gets UnitY below.
                         dirs[i - 1] = Vector2.Normalize(points[i] - points[i - 1]);

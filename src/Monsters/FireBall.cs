@@ -63,10 +63,10 @@ namespace Explosive.Monsters
                 AnimatedSpriteEffect se = new AnimatedSpriteEffect(al, _explTexture, pt, 0.3f);
                 // The angle of the normal from +Y, made negative for normals pointing left, so the
                 // burst sprite lines up with the surface.
-                float aa = (float)Math.Acos(norm.Y);
+                float angle = (float)Math.Acos(norm.Y);
                 if (norm.X < 0)
-                    aa = -aa;
-                se.SetRotation(aa);
+                    angle = -angle;
+                se.SetRotation(angle);
                 se.Layer = Effect.DrawLayer.AfterSprites;
 
                 al.AddEffect(se);
@@ -197,8 +197,8 @@ namespace Explosive.Monsters
         {
             al.RemoveObject(this);
             AnimatedSpriteEffect se = new AnimatedSpriteEffect(al, _deathTexture, Centre, 0.3f);
-            float ra = Utils.FRnd(0, 1.5f);
-            se.SetRotation(ra);
+            float angle = Utils.FRnd(0, 1.5f);
+            se.SetRotation(angle);
             se.Layer = Effect.DrawLayer.AfterSprites;
             al.AddEffect(se);
         }
@@ -247,10 +247,10 @@ namespace Explosive.Monsters
                     {
                         {
                             AnimatedSpriteEffect se = new AnimatedSpriteEffect(al, _squashTexture, pt, 0.3f);
-                            float aa = (float)Math.Acos(norm.Y);
+                            float angle = (float)Math.Acos(norm.Y);
                             if (norm.X < 0)
-                                aa = -aa;
-                            se.SetRotation(aa);
+                                angle = -angle;
+                            se.SetRotation(angle);
                             se.Layer = Effect.DrawLayer.AfterSprites;
                             al.AddEffect(se);
                         }
