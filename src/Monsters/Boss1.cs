@@ -39,10 +39,6 @@ namespace Explosive.Monsters
         bool propsAdded = false;
 
         Animation idleAnim;
-        /// <summary>
-        /// The drawn health bar is four map units wide at full health, so 12 of 24 health draws a
-        /// yellow bar two units long over the black one.
-        /// </summary>
         Animation movingAnim;
         Animation attackAnim;
         float colorTime = 0;
@@ -95,6 +91,10 @@ namespace Explosive.Monsters
             SetEyesAnimation(animSufferEyes);
         }
 
+        /// <summary>
+        /// The drawn health bar is four map units wide at full health, so 12 of 24 health draws a
+        /// yellow bar two units long over the black one.
+        /// </summary>
         public override void Draw(SpriteBatch batch)
         {
             base.Draw(batch);
