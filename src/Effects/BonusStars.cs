@@ -19,13 +19,13 @@ namespace Explosive.Effects
         }
         public BonusStars(Game1 g, Vector2 centre, int count) : base(g)
         {
-            float num = 0f;
-            float num2 = 6.2831855f / (float)count;
+            float angle = 0f;
+            float angleStep = MathHelper.TwoPi / count;
             this.Centre = centre;
             for (int i = 0; i < count; i++)
             {
-                Vector2 direction = new Vector2((float)Math.Sin((double)num), (float)Math.Cos((double)num)) * 8f;
-                num += num2;
+                Vector2 direction = new Vector2((float)Math.Sin(angle), (float)Math.Cos(angle)) * 8f;
+                angle += angleStep;
                 // The star texture must have been loaded through Load before this runs.
                 Stars.StarObject starObject = new Stars.StarObject(base.game, BonusStars._texture, centre, direction, 1f, Stars.Theme.Flash);
                 starObject.Velocity += new Vector2(0f, 5f);

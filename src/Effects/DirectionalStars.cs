@@ -10,14 +10,14 @@ namespace Explosive.Effects
     {
         public DirectionalStars(Game1 g, Vector2 centre, int count, Stars.Theme theme) : base(g)
         {
-            float num = -0.5235988f;
+            float angle = -0.5235988f;
             // Step is 60°/count, so the last star lands one step short of +30°.
-            float num2 = 1.0471975f / (float)count;
+            float angleStep = 1.0471975f / count;
             this.Centre = centre;
             for (int i = 0; i < count; i++)
             {
-                Vector2 direction = new Vector2((float)Math.Sin((double)num), (float)Math.Cos((double)num)) * 8f;
-                num += num2;
+                Vector2 direction = new Vector2((float)Math.Sin(angle), (float)Math.Cos(angle)) * 8f;
+                angle += angleStep;
                 g.AddObject(new Stars.StarObject(base.game, Stars.Texture, centre, direction, 0.5f, theme));
             }
         }

@@ -35,18 +35,18 @@ namespace Explosive.Effects
             this.deltaTime -= dt;
             if (this.deltaTime <= 0f)
             {
-                this.deltaTime = 0.15f;
-                float num = 6f;
-                float num2 = 0f;
+                this.deltaTime = DeltaTimeMax;
+                float spread = 6f;
+                float angle = 0f;
                 // Ring size is countMin plus Utils.Rnd(countMax - countMin).
-                int num3 = this.countMin + Utils.Rnd(this.countMax - this.countMin);
-                float num4 = 6.2831855f / (float)num3;
+                int count = this.countMin + Utils.Rnd(this.countMax - this.countMin);
+                float angleStep = MathHelper.TwoPi / count;
                 // Ring centre is jittered by up to ±3 units on each axis.
-                Vector2 centre = new Vector2(this.Centre.X + Utils.FRnd(num) - num / 2f, this.Centre.Y + Utils.FRnd(num) - num / 2f);
-                for (int i = 0; i < num3; i++)
+                Vector2 centre = new Vector2(this.Centre.X + Utils.FRnd(spread) - spread / 2f, this.Centre.Y + Utils.FRnd(spread) - spread / 2f);
+                for (int i = 0; i < count; i++)
                 {
-                    Vector2 direction = new Vector2((float)Math.Sin((double)num2), (float)Math.Cos((double)num2)) * 8f;
-                    num2 += num4;
+                    Vector2 direction = new Vector2((float)Math.Sin(angle), (float)Math.Cos(angle)) * 8f;
+                    angle += angleStep;
                     this.game.AddObject(new Stars.StarObject(this.game, Stars.Texture, centre, direction, 1f, this.theme));
                 }
             }

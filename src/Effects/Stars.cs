@@ -71,7 +71,7 @@ namespace Explosive.Effects
                 Animation animation = new Animation(tex, new Rectangle(0, 0, tex.Height, tex.Height), Animation.Flags.Loop);
                 int seqCount = tex.Width / tex.Height;
                 // The whole strip loops every 0.5 s, e.g. 5 frames gives 0.1 s per frame.
-                animation.AddSimpleSequence(seqCount, 0.5f / (float)seqCount);
+                animation.AddSimpleSequence(seqCount, 0.5f / seqCount);
                 base.SetMainAnimation(animation);
                 animation.RotationSpeed = 12f;
                 this.DrawAfterScene = true;
@@ -111,10 +111,10 @@ namespace Explosive.Effects
                 {
                     // Fraction of life left, 1 down to 0; in the last half the scale shrinks
                     // linearly, e.g. 0.25 left gives half the original scale.
-                    float num = this.lifeTime / this.totalTime;
-                    if (num < 0.5f)
+                    float lifeLeft = this.lifeTime / this.totalTime;
+                    if (lifeLeft < 0.5f)
                     {
-                        base.Scale = this.originalScaling * num * 2f;
+                        base.Scale = this.originalScaling * lifeLeft * 2f;
                     }
                 }
             }
@@ -127,15 +127,15 @@ namespace Explosive.Effects
         }
         public Stars(Game1 g, Vector2 centre, int count, Stars.Theme theme) : base(g)
         {
-            float num = 0f;
+            float angle = 0f;
             // Angle step of 2π/count; count must be positive or the step becomes infinite.
-            float num2 = 6.2831855f / (float)count;
+            float angleStep = MathHelper.TwoPi / count;
             this.Centre = centre;
             for (int i = 0; i < count; i++)
             {
                 // Sin for X and Cos for Y, so angle 0 points along +Y; all stars leave at speed 8.
-                Vector2 direction = new Vector2((float)Math.Sin((double)num), (float)Math.Cos((double)num)) * 8f;
-                num += num2;
+                Vector2 direction = new Vector2((float)Math.Sin(angle), (float)Math.Cos(angle)) * 8f;
+                angle += angleStep;
                 g.AddObject(new Stars.StarObject(base.game, Stars._texture, centre, direction, 1f, theme));
             }
         }
