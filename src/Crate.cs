@@ -32,7 +32,7 @@ namespace Explosive
             closedAnim.AddSimpleSequence(1, 0.1f);
 
             // Not looping, so it stays on the open cell.
-            openingAnim = new Animation(closedAnim, 0);
+            openingAnim = new Animation(closedAnim, Animation.Flags.None);
             openingAnim.AddSimpleSequence(1, 0.1f);
 
             SetMainAnimation(closedAnim);

@@ -34,7 +34,7 @@ namespace Explosive
 
             // Cells are square, sized by the texture height; the three animations take consecutive
             // cells: 5 appearing, 2 revealed, 1 exhausted.
-            showingUp = new Animation(texture, new Rectangle(0, 0, h, h), 0);
+            showingUp = new Animation(texture, new Rectangle(0, 0, h, h), Animation.Flags.None);
             showingUp.AddSimpleSequence(5, 0.1f);
 
             // The Animation(from, ...) constructor continues from showingUp's last X, so

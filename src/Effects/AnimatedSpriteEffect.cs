@@ -44,7 +44,7 @@ namespace Explosive.Effects
                 this.lifeTime = value;
             }
         }
-        public AnimatedSpriteEffect(Game1 g, Texture2D tex, Vector2 centre, float totalTime) : this(g, tex, centre, totalTime, (Animation.Flags)0)
+        public AnimatedSpriteEffect(Game1 g, Texture2D tex, Vector2 centre, float totalTime) : this(g, tex, centre, totalTime, Animation.Flags.None)
         {
         }
         public AnimatedSpriteEffect(Game1 g, Texture2D tex, Vector2 centre, float animationTotalTime, Animation.Flags animFlags) : base(g)
@@ -54,7 +54,7 @@ namespace Explosive.Effects
             this.mainAnim = new Animation(tex, new Rectangle(0, 0, height, height), animFlags);
             int seqCount = tex.Width / height;
             // The whole strip plays once over animationTotalTime, split evenly across the frames.
-            this.mainAnim.AddSimpleSequence(seqCount, animationTotalTime / (float)seqCount);
+            this.mainAnim.AddSimpleSequence(seqCount, animationTotalTime / seqCount);
             this.mainAnim.Play();
         }
         public AnimatedSpriteEffect(Game1 g, Animation anim, Vector2 centre) : base(g)
@@ -70,7 +70,7 @@ namespace Explosive.Effects
             this.Centre += this.velocity * dt;
             // A non-looping animation that has ended removes the effect; LifeTime is only counted
             // while the animation is still running or loops.
-            if (this.mainAnim.Ended && (this.mainAnim.FlagsMask & Animation.Flags.Loop) == (Animation.Flags)0)
+            if (this.mainAnim.Ended && (this.mainAnim.FlagsMask & Animation.Flags.Loop) == Animation.Flags.None)
             {
                 base.game.RemoveEffect(this);
                 // OnEnd runs after removal has been requested, so it can add new effects.

@@ -84,7 +84,7 @@ namespace Explosive.Effects
         /// </summary>
         public SmokePuff(Game1 g, SmokePuff.Kind t, Vector2 centre) : base(g)
         {
-            this.lifetime = 0.2f;
+            this.lifetime = LifeTime;
             this.Centre = centre;
             this.kind = t;
             Texture2D texture = null;
@@ -106,9 +106,9 @@ namespace Explosive.Effects
             // Square frames: frame count is Width/Height, e.g. an 8-frame strip shows each frame
             // for 0.025 s.
             int height = texture.Height;
-            this.anim = new Animation(texture, new Rectangle(0, 0, height, height), (Animation.Flags)0);
+            this.anim = new Animation(texture, new Rectangle(0, 0, height, height), Animation.Flags.None);
             int seqCount = texture.Width / height;
-            this.anim.AddSimpleSequence(seqCount, this.lifetime / (float)seqCount);
+            this.anim.AddSimpleSequence(seqCount, this.lifetime / seqCount);
             this.anim.Play();
             this.Layer = Effect.DrawLayer.AfterSprites;
         }

@@ -136,7 +136,7 @@ namespace Explosive.Effects
                 // Sin for X and Cos for Y, so angle 0 points along +Y; all stars leave at speed 8.
                 Vector2 direction = new Vector2((float)Math.Sin(angle), (float)Math.Cos(angle)) * 8f;
                 angle += angleStep;
-                g.AddObject(new Stars.StarObject(base.game, Stars._texture, centre, direction, 1f, theme));
+                g.AddObject(new Stars.StarObject(base.game, Stars._texture, centre, direction, LifeTime, theme));
             }
         }
         public override void Update(float dt)
