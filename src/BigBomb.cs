@@ -187,7 +187,7 @@ namespace Explosive
             currentTime = 0;
             fuseTime = ftime;
             // Sign of the horizontal speed, so it is 0 for a bomb spawned at rest.
-            direction = (float)Math.Sign(vel.X);
+            direction = Math.Sign(vel.X);
 
             int s = bombTexture.Height;
             rollAnim = new Animation(bombTexture, new Rectangle(0, 0, s, s),
@@ -212,7 +212,7 @@ namespace Explosive
             SetAnimation("spikes", spikes);
 
             // Zero for a bomb spawned at rest, such as one from the generator.
-            rotationSpeed = (float)Math.Sign(velocity.X) * velocity.Length() * 0.5f;
+            rotationSpeed = Math.Sign(velocity.X) * velocity.Length() * 0.5f;
 
             OldCollPt = Centre;
             ApplyGravity(true);
@@ -260,7 +260,7 @@ namespace Explosive
             }
 
             if (velocity.Length() > 0.3f)
-                spikes.RotationSpeed = (float)Math.Sign(Velocity.X)
+                spikes.RotationSpeed = Math.Sign(Velocity.X)
                                        *Velocity.Length()*1.5f;
             else
                 spikes.RotationSpeed = 0f;
@@ -317,8 +317,6 @@ namespace Explosive
 					}
 					al.AddObject(expl);
 
-					Rectangle viewport = al.graphics.GraphicsDevice.Viewport.Bounds;
-
 					/* 
 					 * Calculate new shake force
 					 * */
@@ -360,9 +358,6 @@ namespace Explosive
                 Vector2 coll = Vector2.Zero;
 			    Vector2 normal = Vector2.Zero;
 			    Vector2 direction = Utils.GetNormalized(Velocity);
-			    Vector2 center = direction * Width;
-			    float speed = velocity.Length()*dt;
-                float len = speed/Radius;
 
                 float travelfactor = 0;
 
