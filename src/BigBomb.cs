@@ -641,22 +641,22 @@ namespace Explosive
 
 					// Width shrinks linearly with age: an element 0.3 s old gets 0.375/2 = 0.1875.
 					width = Width / 2 * (1 - (time - elementCur.Time) / MaxTime);
-                    Vector2 rightCur  = elementCur.Position + elementCur.Normal * width;
-                    Vector2 leftCur = elementCur.Position - elementCur.Normal * width;
+                    Vector2 leftCur  = elementCur.Position + elementCur.Normal * width;
+                    Vector2 rightCur = elementCur.Position - elementCur.Normal * width;
+
+                    vertices[vCounter++].Position = new Vector3(left.X, left.Y, 0);
+                    vertices[vCounter++].Position = new Vector3(leftCur.X, leftCur.Y, 0);
+                    vertices[vCounter++].Position = new Vector3(rightCur.X, rightCur.Y, 0);
 
                     vertices[vCounter++].Position = new Vector3(left.X, left.Y, 0);
                     vertices[vCounter++].Position = new Vector3(rightCur.X, rightCur.Y, 0);
-                    vertices[vCounter++].Position = new Vector3(leftCur.X, leftCur.Y, 0);
-
-                    vertices[vCounter++].Position = new Vector3(left.X, left.Y, 0);
-                    vertices[vCounter++].Position = new Vector3(leftCur.X, leftCur.Y, 0);
                     vertices[vCounter++].Position = new Vector3(right.X, right.Y, 0);
 
                     drawCounter += 2;
 
                     startLast = elementCur;
-                    left = rightCur;
-                    right = leftCur;
+                    left = leftCur;
+                    right = rightCur;
                 }
                 BasicEffect ef = game.basicEffect;
                 graphics.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
