@@ -47,7 +47,7 @@ namespace Explosive {
         }
 
         private void SpawnFireballs(int nballs) {
-            float angle = 0f, delta = (float)((2 * Math.PI) / (double)nballs);
+            float angle = 0f, delta = (float)((2 * Math.PI) / nballs);
             for (int i = 0; i < nballs; i++) {
                 Vector2 dir = new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle));
                 Vector2 fireballPos = Centre + dir * Radius;
@@ -92,20 +92,19 @@ namespace Explosive {
 
             //spawn a perk?
             float r = Utils.FRnd();
-            int cc = 0;
+            int comboCount = 0;
             for (ComboNotifier n = Combo; n != null; n = n.Next)
-                cc++;
+                comboCount++;
             // Chance of a powerup is (hits + 1.5 * combos) / 6, e.g. 2 hits and 1 combo give about
             // 58%, and 6 hits always give one.
-            if (r > 1 - (hitMonstersCount + cc *1.5f) / 6)
+            if (r > 1 - (hitMonstersCount + comboCount *1.5f) / 6)
                 al.bonusManager.SpawnRandomPowerup(Centre);
 
             //increase combo gems spawned
-            int cgems = extraGemsCount;
             if (Combo != null) {
                 // Every notifier in the chain shows the same total of gems.
                 for (ComboNotifier n = Combo; n != null; n = n.Next)
-                    n.GemsCount = cgems;
+                    n.GemsCount = extraGemsCount;
 
                 //show the combo
                 al.AddEffect(Combo);
