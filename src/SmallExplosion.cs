@@ -70,26 +70,26 @@ namespace Explosive
         }
 
         //spawns directional widening waves
-        private void SpawnWaves(int nballs) {
+        private void SpawnWaves(int count) {
             // The number of waves scales with the radius, e.g. 7 * 1.5 gives 10; a radius below
             // 1/7 gives zero waves.
-            nballs = (int)(nballs * Radius);
+            count = (int)(count * Radius);
 
-            float angle = 0f, delta = (float)((2 * Math.PI) / (double)nballs);
-            for (int i = 0; i < nballs; i++)
+            float angle = 0f, delta = (float)((2 * Math.PI) / count);
+            for (int i = 0; i < count; i++)
             {
                 Vector2 dir = new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle));
-                Vector2 fireballPos = Centre + dir * Radius;
+                Vector2 wavePos = Centre + dir * Radius;
 
                 Vector2 outintersect = Vector2.Zero;
-                if (al.Map.CheckSegment(Centre, fireballPos, ref fireballPos, ref outintersect))
-                    fireballPos -= dir * 0.5f;
+                if (al.Map.CheckSegment(Centre, wavePos, ref wavePos, ref outintersect))
+                    wavePos -= dir * 0.5f;
 
                 angle += delta;
 
                 // The radius is passed as the speed multiplier, so bigger explosions have faster
                 // waves.
-                al.AddObject(new Wave(al, waveTexture, Centre, fireballPos, Radius));
+                al.AddObject(new Wave(al, waveTexture, Centre, wavePos, Radius));
             }
         }
 
