@@ -109,10 +109,9 @@ namespace Explosive
                 if (al.Map.CheckSegment(Centre, blobpos, ref blobpos, ref outintersect))
                     blobpos -= dir * BlobRadius;
                 a += da * 2;
-                Texture2D texture = explTexture;
                 // The lifetime is BlobTime plus up to 0.18 s, which makes each blob's animation
                 // end at a slightly different moment.
-                al.AddObject(new Blob(al, texture, blobpos, BlobTime + (float)(random.NextDouble() * 0.3f * 0.6)));
+                al.AddObject(new Blob(al, explTexture, blobpos, BlobTime + (float)(random.NextDouble() * 0.3f * 0.6)));
             }
         }
 
@@ -188,13 +187,11 @@ namespace Explosive
                             Monster mon = o as Monster;
                             if (!mon.Dying)
                             {
-                                int dmg = damageLevel;
-                                
                                 // The flag tells TakeDamage whether this monster is the one the
                                 // bomb struck directly.
                                 bool hit = (mon == hitMonster);
 
-                                mon.TakeDamage(this, dmg, hit);
+                                mon.TakeDamage(this, damageLevel, hit);
 
                                 // Only kills made by this explosion are counted, since monsters
                                 // that were already dying are skipped above.
