@@ -39,9 +39,7 @@ namespace Explosive
         {
             base.OnLevelContact(normal);
 
-            Vector2 vel = Velocity;
-
-            if (vel.Length() > 4)
+            if (Velocity.Length() > 4)
                 al.PlaySound("GemDown");
             else if (Velocity.Length() > 1)
                 al.PlaySound("GemBounce");

@@ -39,11 +39,9 @@ namespace Explosive
         {
             base.OnLevelContact(normal);
 
-            Vector2 vel = Velocity;
-
             // Fast hits play a heavy landing sound, medium ones a bounce, and slow contacts stay
             // silent.
-            if (vel.Length() > 4)
+            if (Velocity.Length() > 4)
                 al.PlaySound("GemDown");
             else if (Velocity.Length() > 1)
                 al.PlaySound("GemBounce");
