@@ -19,7 +19,7 @@ namespace Explosive
 
         Animation showingUp;
         Animation revealedAnim;
-        Animation exausetedAnim;
+        Animation exhaustedAnim;
 
         public override string ClassName
         {
@@ -42,8 +42,8 @@ namespace Explosive
             revealedAnim = new Animation(showingUp, Animation.Flags.Loop);
             revealedAnim.AddSimpleSequence(2, 0.3f);
 
-            exausetedAnim = new Animation(revealedAnim, Animation.Flags.Loop);
-            exausetedAnim.AddSimpleSequence(1, 1.0f);
+            exhaustedAnim = new Animation(revealedAnim, Animation.Flags.Loop);
+            exhaustedAnim.AddSimpleSequence(1, 1.0f);
 
             // No animation while hidden, so nothing shows until damage reveals it.
             SetMainAnimation(null);
@@ -70,7 +70,7 @@ namespace Explosive
             if (CollidingWith(al.Player) && phase != Phase.Exausted)
             {
                 if (phase == Phase.Revealed)
-                    SetMainAnimation(exausetedAnim);
+                    SetMainAnimation(exhaustedAnim);
                 else
                     SetMainAnimation(showingUp);
 
@@ -87,7 +87,7 @@ namespace Explosive
             {
                 if (phase == Phase.Exausted)
                 {
-                    SetMainAnimation(exausetedAnim);
+                    SetMainAnimation(exhaustedAnim);
                 }
                 else
                 {
