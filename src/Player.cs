@@ -109,8 +109,8 @@ namespace Explosive {
 		private Color color = Color.White;
 		private float lastDirection = 1;
 		
-		private bool  wasBButtonPressed = false;
-		private bool  wasAButtonPressed = false;
+		private bool  wasJumpPressed    = false;
+		private bool  wasThrowPressed   = false;
 		private bool  wasRTPressed      = false;
 		private bool  smartThrowPressed = false;
 		private float currentDirection  = 0;
@@ -123,7 +123,7 @@ namespace Explosive {
 		public  float PowerBombTime     = MaxPowerBombTime;
 		private float reloadTime        = 0;
 		public  int   clusterCount = 0;
-		private float bCache            = 0;
+		private float jumpCache         = 0;
 		private float invulnerableTime  = 0;
 		public  bool  OnGround          = false;
 		private bool  wasOnGround       = false;
@@ -321,8 +321,8 @@ namespace Explosive {
 		
 		public void PostMenuInputReset()
 		{
-			wasAButtonPressed = true;
-			wasBButtonPressed = true;
+			wasThrowPressed = true;
+			wasJumpPressed = true;
 		}
 		
 		public static Texture2D MainTexture
@@ -332,7 +332,7 @@ namespace Explosive {
 		
 		public bool JumpCached
 		{
-			get { return bCache > 0; }
+			get { return jumpCache > 0; }
 		}
 		
 		/// <summary>
@@ -842,9 +842,8 @@ namespace Explosive {
 			}
 			
 			if (ThrowCommand(st)) {
-				// wasAButtonPressed here tracks the throw button, which is different from what its
-				// name suggests; it makes a throw happen once per press.
-				if (!wasAButtonPressed && !wasRTPressed) {
+				// wasThrowPressed makes a throw happen once per press.
+				if (!wasThrowPressed && !wasRTPressed) {
 					if (carriedObject != null) {
 						// Blocks re-grabbing the bomb just thrown for 0.5 s.
 						grabDelay = 0.5f;
@@ -890,11 +889,11 @@ namespace Explosive {
 						SetAnimation("paw", pawThrow);
 					}
 
-					wasAButtonPressed = true;
+					wasThrowPressed = true;
 				}
 			}
 			else {
-				wasAButtonPressed = false;
+				wasThrowPressed = false;
 			}
 		}
 		
@@ -912,15 +911,15 @@ namespace Explosive {
 			}
 			 
 			// A cached press still fires on landing, but only when not already in a jump.
-			if (JumpCommand(st) || bCache > 0 && !jumping) {
+			if (JumpCommand(st) || jumpCache > 0 && !jumping) {
 				bool jumped = false;
 			    // A wall jump needs the player to push toward the wall side that CheckWallJump
 			    // found. stillCanJump gives a jump from small floor gaps.
 			    if (((canWallJump != 0 && currentDirection == canWallJump) || OnGround || stillCanJump)) {
 					// Needs a fresh press or a cached one; holding the button does not re-jump.
-					if (bCache > 0 || !wasBButtonPressed) {
+					if (jumpCache > 0 || !wasJumpPressed) {
 						stillCanJump = false;
-						bCache = 0;
+						jumpCache = 0;
 						if (canWallJump != 0) {
 							// Kicks away from the wall at full run speed before the horizontal
 							// adjustments below.
@@ -968,16 +967,16 @@ namespace Explosive {
 				
 				// A press that could not jump is remembered for JumpCacheTime of 0.1 s so it still
 				// fires if the player lands in time.
-				if (!jumped && bCache == 0 && !wasBButtonPressed) {
-					bCache = JumpCacheTime;
+				if (!jumped && jumpCache == 0 && !wasJumpPressed) {
+					jumpCache = JumpCacheTime;
 				}
 				
-				wasBButtonPressed = true;
+				wasJumpPressed = true;
 			}
 			else {
-				wasBButtonPressed = false;
+				wasJumpPressed = false;
 			}
-			Utils.SubClamp(ref bCache, dt);
+			Utils.SubClamp(ref jumpCache, dt);
 		}
 		
 		public override void OnCollision(GameObject g)
@@ -1290,7 +1289,7 @@ namespace Explosive {
 			carriedObject = null;
 			BonusMomentum = 1f;
 			RocketJumping = false;
-			bCache = 0;
+			jumpCache = 0;
 			Velocity = Vector2.Zero;
 			invulnerableTime = 0;
 			FlipSprite(false);
