@@ -75,7 +75,7 @@ namespace Explosive
         private void SpawnBomb()
         {
             // Starts at rest with a 1 second fuse.
-            BigBomb bomb = new BigBomb(game, Centre, Vector2.Zero, 1f);
+            BigBomb bomb = new BigBomb(game, Centre, Vector2.Zero, BigBomb.DefaultFuseTime);
             bomb.Generator = this;
             bomb.SpawnBonuses = false;
 

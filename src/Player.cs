@@ -729,9 +729,9 @@ namespace Explosive {
 			}
 			if (al.KeyPressedOnce(Microsoft.Xna.Framework.Input.Keys.Y)) {
 				if (Keyboard.GetState().IsKeyDown(Microsoft.Xna.Framework.Input.Keys.LeftShift)) {
-					al.AddObject(new BigBombMega(al, Centre + new Vector2(0, 2), Vector2.Zero, 1f));
+					al.AddObject(new BigBombMega(al, Centre + new Vector2(0, 2), Vector2.Zero, BigBomb.DefaultFuseTime));
 				} else {
-					al.AddObject(new BigBomb(al, Centre + new Vector2(0, 2), Vector2.Zero, 1f));
+					al.AddObject(new BigBomb(al, Centre + new Vector2(0, 2), Vector2.Zero, BigBomb.DefaultFuseTime));
 				}
 			}
 			if (al.KeyPressedOnce(Microsoft.Xna.Framework.Input.Keys.V)) {
@@ -846,7 +846,7 @@ namespace Explosive {
 				if (!wasThrowPressed && !wasRTPressed) {
 					if (carriedObject != null) {
 						// Blocks re-grabbing the bomb just thrown for 0.5 s.
-						grabDelay = 0.5f;
+						grabDelay = GrabDelay;
 						if (carriedObject is BigBomb) {
 							BigBomb bmb = carriedObject as BigBomb;
 							
@@ -1371,7 +1371,7 @@ namespace Explosive {
 				ScaleSprite(1f);
 				SetMainAnimation(idle);
 				SetEyesAnimation(eyesNormal);
-				SetInvulnerability(3f);
+				SetInvulnerability(InvulnerabilityTime);
 				al.GameOver = false;
 				ResetPerLifeParams();
 			}
@@ -1464,7 +1464,7 @@ namespace Explosive {
 		public void AddMonsterHits(Vector2 pos, int count)
 		{
 			if (BonusWindow <= 0) {
-				BonusWindow = 1;
+				BonusWindow = MaxBonusWindow;
 			}
 			MonsterHits += count;
 			if (count > 0) {
