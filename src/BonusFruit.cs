@@ -108,8 +108,8 @@ namespace Explosive
                 if (Centre != g.Centre) dir = Vector2.Normalize(this.Centre - g.Centre);
 
                 // The gem is thrown upward at 12 and sideways at up to 4.8 away from the blast.
-                Vector2 vel = Vector2.UnitY * DefaultLifeTime * 1.0f;
-                vel.X = dir.X * DefaultLifeTime * 0.4f;
+                Vector2 vel = Vector2.UnitY * 12 * 1.0f;
+                vel.X = dir.X * 12 * 0.4f;
                 al.bonusManager.SpawnSingleGem(Centre, vel);
             }
         }

@@ -200,7 +200,7 @@ namespace Explosive {
 			idle.AddFrame(0, 0.05f);
 			idle.AddFrame(1, 0.05f);
 			idle.AddFrame(2, 0.05f);
-			idle.AddFrame(2, BombFuseTime);
+			idle.AddFrame(2, 1.5f);
 			
 			walk = new Animation(_texture, new Rectangle(1 * 4 * sz, 0, sz, sz), Animation.Flags.DefaultFlags);
 			walk.AddSimpleSequence(8, 0.033f);
@@ -517,9 +517,8 @@ namespace Explosive {
 				wasOnGround = true;
 			}
 			else {
-				// When falling rather than jumping, this factor keeps the default BombFuseTime
-				// value of 1.5 and is used only as a steering rate.
-				float dirVelOverride = BombFuseTime;
+				// When falling rather than jumping, this steering rate keeps its default of 1.5.
+				float dirVelOverride = 1.5f;
 				float targetXVelocity;
 				float timeSinceTakeoff;
 				
@@ -802,8 +801,7 @@ namespace Explosive {
 			if (al.ReplayingDemo) {
 				return (al.currentDemo.currentInputMask & 8) != 0 ? true : false;
 			} else {
-				// The trigger threshold borrows CarriedObjectGrabTimeMax, so it is 0.3.
-				return st.Buttons.A == ButtonState.Pressed || st.Triggers.Left > CarriedObjectGrabTimeMax || st.Buttons.LeftShoulder == ButtonState.Pressed;	
+				return st.Buttons.A == ButtonState.Pressed || st.Triggers.Left > 0.3f || st.Buttons.LeftShoulder == ButtonState.Pressed;	
 			}
 		}
 		
@@ -812,7 +810,7 @@ namespace Explosive {
 			if (al.ReplayingDemo) {
 				return (al.currentDemo.currentInputMask & 4) != 0 ? true : false;
 			} else {
-				return st.Buttons.B == ButtonState.Pressed || st.Buttons.X == ButtonState.Pressed || st.Triggers.Right > CarriedObjectGrabTimeMax || st.Buttons.RightShoulder == ButtonState.Pressed;
+				return st.Buttons.B == ButtonState.Pressed || st.Buttons.X == ButtonState.Pressed || st.Triggers.Right > 0.3f || st.Buttons.RightShoulder == ButtonState.Pressed;
 			}
 		}
 		
@@ -857,7 +855,7 @@ namespace Explosive {
 							
 							// Example: facing right, holding right, standing still gives (7 + 3) *
 							// 0.8 = 8.
-							float xVel = (lastDirection * 7f + currentDirection * 3f) * 0.8f + velocity.X * CarriedObjectGrabTimeMax;
+							float xVel = (lastDirection * 7f + currentDirection * 3f) * 0.8f + velocity.X * 0.3f;
 							
 							bmb.Velocity = new Vector2(xVel, 7f + yspd);
 							bmb.Linked = false;
@@ -879,7 +877,7 @@ namespace Explosive {
 						
 						// The X speed is facing 7 + held 3 + 0.3 of the player's speed, e.g. 10 +
 						// 0.3 * 10 = 13 while running right at 10.
-						float bombX = lastDirection * 7f + currentDirection * 3 + velocity.X * CarriedObjectGrabTimeMax;
+						float bombX = lastDirection * 7f + currentDirection * 3 + velocity.X * 0.3f;
 						
 						al.AddObject(NewBomb(Centre, new Vector2(bombX, 7f + yspd), BombFuseTime));
 						bombTime = BombDelay;
@@ -1078,7 +1076,7 @@ namespace Explosive {
 			// below the player; it gives 1.5 times the jump speed.
 			if (JumpCached || Velocity.Y > 0) {
 				if (Centre.Y > expl.Centre.Y) {
-					velocity.Y = Physics.PlayerJumpSpeed * BombFuseTime;
+					velocity.Y = Physics.PlayerJumpSpeed * 1.5f;
 					jumping = true;
 					ShowRocketJumpAlert(expl.Centre);
 					return true;
@@ -1425,7 +1423,7 @@ namespace Explosive {
 
 		private void ShowRocketJumpAlert(Vector2 centre)
 		{
-			Explosive.Effects.AnimatedSpriteEffect fx = new Effects.AnimatedSpriteEffect(al, _rocketJumpTexture, centre, HorizontalJumpLockTime, Animation.Flags.Loop);
+			Explosive.Effects.AnimatedSpriteEffect fx = new Effects.AnimatedSpriteEffect(al, _rocketJumpTexture, centre, 0.2f, Animation.Flags.Loop);
 			fx.LifeTime = 0.6f;
 			al.AddEffect(fx);
 		}
@@ -1434,7 +1432,7 @@ namespace Explosive {
 		{
 			al.PlaySound("Fail");
 			Explosive.Effects.AnimatedSpriteEffect fx = new Effects.AnimatedSpriteEffect(al, ouchAnimation, centre);
-			fx.LifeTime = BombFuseTime;
+			fx.LifeTime = 1.5f;
 			al.AddEffect(fx);
 		}
 		
