@@ -141,10 +141,10 @@ namespace Explosive
                     (float)(bomb.Centre.Y + Math.Sin(angle) * bomb.ExplosionRadius));
 
                 Vector2 n = Vector2.Zero, coll = Vector2.Zero;
-                bool flag = game.Map.CheckSegment(bomb.Centre, destination, ref coll, ref n);
+                bool blocked = game.Map.CheckSegment(bomb.Centre, destination, ref coll, ref n);
                 // Rays that hit a wall stop at the wall, so the marker shows the blocked blast
                 // shape.
-                if (!flag) coll = destination;
+                if (!blocked) coll = destination;
 
                 samples[i] = coll;
             }
