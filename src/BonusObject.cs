@@ -38,7 +38,7 @@ namespace Explosive
 
         public float BounceFactor = 0.4f;
 
-        public BonusObject(Game1 g, Texture2D tex, Vector2 pos, Vector2 vel, float ftime)
+        public BonusObject(Game1 g, Texture2D tex, Vector2 pos, Vector2 vel, float lifeTime)
             : base(g, tex)
         {
             Width = 1f;
@@ -47,7 +47,7 @@ namespace Explosive
 
             Centre = pos;
             Velocity = vel;
-            lifeTime = ftime;
+            this.lifeTime = lifeTime;
 
             SetMainAnimation(null);
 
