@@ -1194,7 +1194,7 @@ namespace Explosive {
 				// Grace check after leaving contact: a wider 0.7-width probe keeps the player
 				// jumpable over small gaps.
 				if (OnGround || stillCanJump) {
-					stillCanJump = CheckOnGround2();
+					stillCanJump = CheckNearGround();
 				} else {
 					stillCanJump = false;
 				}
@@ -1247,7 +1247,7 @@ namespace Explosive {
 			return 0;
 		}
 
-		private bool CheckOnGround2()
+		private bool CheckNearGround()
 		{
 			Vector2 pointOnSeg = new Vector2();
 			float radius = Width * 0.7f;
