@@ -122,13 +122,11 @@ namespace Explosive
         /// </summary>
         void CheckWeb(Monsters.Monster mon, Vector2 startPos)
         {
-            float radius = 1f;
-
             // Nudges the small explosion 0.1 back toward the bomb's centre from the struck
             // position.
             var dir = Utils.SafeNormalize(startPos, Centre) * 0.1f;
 
-            SmallExplosion exp = new SmallExplosion(al, this, startPos - dir, radius, 0, null);
+            SmallExplosion exp = new SmallExplosion(al, this, startPos - dir, 1f, 0, null);
             al.AddObject(exp);
 
             if (mon != null)

@@ -1406,8 +1406,7 @@ namespace Explosive {
 			}
 			float ratio = carriedObjectGrabTime / CarriedObjectGrabTimeMax;
 			Vector2 deltaV = objPos - pt;
-			Vector2 newPt = pt + deltaV * ratio;
-			return newPt;
+			return pt + deltaV * ratio;
 		}
 		
 		public void DropObject()
