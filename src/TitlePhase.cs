@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
-using Vector2f = Microsoft.Xna.Framework.Vector2;
 using Microsoft.Xna.Framework.Media;
 using Rectangle = Microsoft.Xna.Framework.Rectangle;
 using Color = Microsoft.Xna.Framework.Color;
@@ -305,14 +304,14 @@ namespace Explosive
             var c = new Color(255, 220, 180);
             Hud.DrawText(batch,
                 "Please, unlock the Game", 
-                new Vector2f(550, y),
+                new Vector2(550, y),
                 c,
                 1.5f);
             y += 80.0f;
 
             Hud.DrawText(batch,
                 "To save and load Hi Scores", 
-                new Vector2f(480, y),
+                new Vector2(480, y),
                 c,
                 1.5f);
         }
@@ -351,30 +350,30 @@ namespace Explosive
                 // Rank is right-aligned at x + 100.
                 Hud.DrawText(batch,
                         srank,
-                        new Vector2f(x + 100 - Hud.GetTextSize(srank, scale).X, y),
+                        new Vector2(x + 100 - Hud.GetTextSize(srank, scale).X, y),
                         color, 
                         scale);
                 if(game.scoreTable.Entries.Count > i)
                 {
                     var e = game.scoreTable.Entries[i];
                     string s = e.name;
-                    Vector2f size = Hud.GetTextSize(s, scale);
+                    Vector2 size = Hud.GetTextSize(s, scale);
                     // Long names (wider than 480 at normal scale) are drawn at 70% size and 5 px
                     // lower so they fit the column. This is skipped while the row is popping in.
                     if (scale <= 1.0f && size.X > 480)
                     {
-                        Hud.DrawText(batch, s, new Vector2f(320, y+5), color, scale*0.7f);
+                        Hud.DrawText(batch, s, new Vector2(320, y+5), color, scale*0.7f);
                     }
                     else
                     {
-                        Hud.DrawText(batch, s, new Vector2f(320, y), color, scale);
+                        Hud.DrawText(batch, s, new Vector2(320, y), color, scale);
                     }
 
                     s = e.score.ToString();
-                    Hud.DrawText(batch, s, new Vector2f(1100 - Hud.GetTextSize(s, scale).X, y), color, scale);
+                    Hud.DrawText(batch, s, new Vector2(1100 - Hud.GetTextSize(s, scale).X, y), color, scale);
 
                     s = e.endLevel;
-                    var p = new Vector2f(1350 - Hud.GetTextSize(s, scale).X/2, y);
+                    var p = new Vector2(1350 - Hud.GetTextSize(s, scale).X/2, y);
                     Hud.DrawText(batch, s, p, color, scale);
 
                     // A start level is shown in brackets only when the run did not start at "1-1".
@@ -383,11 +382,11 @@ namespace Explosive
                     {
                         s = "(" + e.startLevel + ") ";
                         float scale2 = scale*0.7f;
-                        Hud.DrawText(batch, s, new Vector2f(p.X - Hud.GetTextSize(s, scale2).X-10, y+5), color, scale2);
+                        Hud.DrawText(batch, s, new Vector2(p.X - Hud.GetTextSize(s, scale2).X-10, y+5), color, scale2);
                     }
 
                     s = e.date.ToShortDateString();
-                    Hud.DrawText(batch, s, new Vector2f(1500, y), color, scale*0.8f);
+                    Hud.DrawText(batch, s, new Vector2(1500, y), color, scale*0.8f);
                 }
                 y += rh;
             }
@@ -408,11 +407,11 @@ namespace Explosive
                 new Rectangle(x, y, width, 50),
                 20,
                 new Color(110, 120, 110, 230));
-            Hud.DrawText(batch, "Rank", new Vector2f(180, y), Color.Yellow);
-            Hud.DrawText(batch, "Name", new Vector2f(320, y), Color.Yellow);
-            Hud.DrawText(batch, "Score", new Vector2f(900, y), Color.Yellow);
-            Hud.DrawText(batch, "Level", new Vector2f(1280, y), Color.Yellow);
-            Hud.DrawText(batch, "Date", new Vector2f(1550, y), Color.Yellow);
+            Hud.DrawText(batch, "Rank", new Vector2(180, y), Color.Yellow);
+            Hud.DrawText(batch, "Name", new Vector2(320, y), Color.Yellow);
+            Hud.DrawText(batch, "Score", new Vector2(900, y), Color.Yellow);
+            Hud.DrawText(batch, "Level", new Vector2(1280, y), Color.Yellow);
+            Hud.DrawText(batch, "Date", new Vector2(1550, y), Color.Yellow);
 
             Color c = new Color(80, 50, 50, 230);
             Color selc = new Color(80, 80, 200, 100);
@@ -444,9 +443,9 @@ namespace Explosive
             // The BACK hint sits just below the last row: tableStartY + 20 * 42.
             Hud.DrawSprite(batch,
                 game.ButtonBTexture,
-                new Vector2f(400, tableStartY + EntriesPerPage * rh),
+                new Vector2(400, tableStartY + EntriesPerPage * rh),
                 Color.White);
-            Hud.DrawText(batch, "BACK", new Vector2f(450, tableStartY + EntriesPerPage * rh), Color.Yellow);
+            Hud.DrawText(batch, "BACK", new Vector2(450, tableStartY + EntriesPerPage * rh), Color.Yellow);
 
             batch.End();
         }
@@ -462,36 +461,36 @@ namespace Explosive
 
             float y = 120.0f;
             float scale = 0.8f;
-            Hud.DrawSprite(batch, titleTex, new Vector2f((Video.ScreenWidth - titleTex.Width*scale)/ 2, y), Color.White, scale);
+            Hud.DrawSprite(batch, titleTex, new Vector2((Video.ScreenWidth - titleTex.Width*scale)/ 2, y), Color.White, scale);
 
             y += 150;
-            Hud.DrawText(batch, "(c) 2012 Dravitor", new Vector2f(770, y), Color.White);
+            Hud.DrawText(batch, "(c) 2012 Dravitor", new Vector2(770, y), Color.White);
 
             y += 80;
-            Hud.DrawText(batch, "Pogramming and Level Design", new Vector2f(200, y), Color.Orange);
+            Hud.DrawText(batch, "Pogramming and Level Design", new Vector2(200, y), Color.Orange);
             y += 40;
-            Hud.DrawText(batch, "Alex Rivers", new Vector2f(250, y), Color.LightGray);
+            Hud.DrawText(batch, "Alex Rivers", new Vector2(250, y), Color.LightGray);
 
             y += 60;
-            Hud.DrawText(batch, "Graphics", new Vector2f(200, y), Color.Orange);
+            Hud.DrawText(batch, "Graphics", new Vector2(200, y), Color.Orange);
             y += 40;
-            Hud.DrawText(batch, "Alex Rivers", new Vector2f(250, y), Color.LightGray);
+            Hud.DrawText(batch, "Alex Rivers", new Vector2(250, y), Color.LightGray);
             y += 40;
-            Hud.DrawText(batch, "Sam Rivers", new Vector2f(250, y), Color.LightGray);
+            Hud.DrawText(batch, "Sam Rivers", new Vector2(250, y), Color.LightGray);
 
             y += 100;
-            Hud.DrawText(batch, "Music", new Vector2f(200, y), Color.Orange);
+            Hud.DrawText(batch, "Music", new Vector2(200, y), Color.Orange);
             y += 40;
-            Hud.DrawText(batch, "Free Royalty Free Music by DanoSongs.com", new Vector2f(250, y), Color.LightGray);
+            Hud.DrawText(batch, "Free Royalty Free Music by DanoSongs.com", new Vector2(250, y), Color.LightGray);
 
             y += 100;
-            Hud.DrawText(batch, "Font", new Vector2f(200, y), Color.Orange);
+            Hud.DrawText(batch, "Font", new Vector2(200, y), Color.Orange);
             y += 40;
-            Hud.DrawText(batch, "akaDylan by akaType", new Vector2f(250, y), Color.LightGray);
+            Hud.DrawText(batch, "akaDylan by akaType", new Vector2(250, y), Color.LightGray);
 
             y += 120;
-            Hud.DrawSprite(batch, game.ButtonBTexture, new Vector2f(400, y), Color.White);
-            Hud.DrawText(batch, "BACK", new Vector2f(450, y), Color.Yellow);
+            Hud.DrawSprite(batch, game.ButtonBTexture, new Vector2(400, y), Color.White);
+            Hud.DrawText(batch, "BACK", new Vector2(450, y), Color.Yellow);
 
             batch.End();
         }
@@ -521,10 +520,10 @@ namespace Explosive
                         new Color(60, 60, 80, 180));
 
                     Hud.DrawText(batch, "Press", 
-                        new Vector2f(x, y),
+                        new Vector2(x, y),
                         Color.Yellow);
                     Hud.DrawSprite(batch, game.ButtonATexture, 
-                        new Vector2f(x+150, y),
+                        new Vector2(x+150, y),
                         Color.White);
                     batch.End();
                 }
@@ -534,7 +533,7 @@ namespace Explosive
                 // Title pulses between 0.8 and 1.2 scale. titleAngle grows 2 rad/s, so one cycle
                 // takes about 3.14 s.
                 float scale = (float)(1.0 + System.Math.Sin(titleAngle) * 0.2);
-                Hud.DrawSprite(batch, titleTex, new Vector2f((Video.ScreenWidth - titleTex.Width*scale)/ 2, 200), Color.White, scale);
+                Hud.DrawSprite(batch, titleTex, new Vector2((Video.ScreenWidth - titleTex.Width*scale)/ 2, 200), Color.White, scale);
 
                 int cx = 720, cy = game.CurrentMenu == null ? 420 : 860;
                 Hud.DrawRoundedQuad(g.GraphicsDevice,
@@ -542,7 +541,7 @@ namespace Explosive
                     20,
                     new Color(60, 60, 80, 150));
 
-                Hud.DrawText(batch, "(c) 2012 Dravitor", new Vector2f((cx + 70), cy), Color.LightYellow, 0.9f);
+                Hud.DrawText(batch, "(c) 2012 Dravitor", new Vector2((cx + 70), cy), Color.LightYellow, 0.9f);
                 batch.End();
             }
 
