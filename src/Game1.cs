@@ -113,7 +113,7 @@ namespace Explosive
         int fpsCount = 0;
         float fpsTime = 0;
 
-        public Texture2D GreenMarker1, GreenMarker2, GreenMarker3;
+        public Texture2D RedMarker, YellowMarker, GreenMarker;
         public Texture2D ButtonATexture, ButtonBTexture, ButtonXTexture, ButtonYTexture;
 
         int idCount = 0;
@@ -248,9 +248,9 @@ namespace Explosive
             BasicHud.Load(content);
 
             //Load basic hud stuff
-            GreenMarker3 = content.Load<Texture2D>("Images/Hud/GreenMarker1");
-            GreenMarker2 = content.Load<Texture2D>("Images/Hud/YellowMarker1");
-            GreenMarker1 = content.Load<Texture2D>("Images/Hud/RedMarker1");
+            GreenMarker = content.Load<Texture2D>("Images/Hud/GreenMarker1");
+            YellowMarker = content.Load<Texture2D>("Images/Hud/YellowMarker1");
+            RedMarker = content.Load<Texture2D>("Images/Hud/RedMarker1");
 
             ButtonATexture = content.Load<Texture2D>("Images/Hud/Button_A");
             ButtonBTexture = content.Load<Texture2D>("Images/Hud/Button_B");
@@ -990,17 +990,17 @@ namespace Explosive
                             {
                                 // Health markers show only for 2-health monsters, or 3-health ones
                                 // hurt by basic bombs, and only while health is above 1. Health 3
-                                // uses GreenMarker3, and health 2 uses GreenMarker2.
+                                // uses GreenMarker, and health 2 uses YellowMarker.
                                 if (p1.MaxHealth == 2 || (p1.MaxHealth == 3 && p1.BasicBombDamage == true))
                                 {
                                     if (p1.Health > 1)
                                     {
                                         Texture2D tex;
-                                        tex = GreenMarker3;
+                                        tex = GreenMarker;
                                         if (p1.Health == 2)
-                                            tex = GreenMarker2;
+                                            tex = YellowMarker;
                                         else if (p1.Health == 1)
-                                            tex = GreenMarker1;
+                                            tex = RedMarker;
                                         map.DrawSprite(ForegroundBatch, tex, p.Centre + new Vector2(0, p1.Radius + 0.1f), new Rectangle(0, 0, tex.Width, tex.Height), Color.White, 0.0f, 1.0f);
                                     }
                                 }
