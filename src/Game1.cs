@@ -267,8 +267,6 @@ namespace Explosive
 
             _patterns = new PatternsManager(content);
 
-            Viewport viewport = graphics.GraphicsDevice.Viewport;
-
             GameSong = content.Load<Song>("Audio\\musicsite.example-three-drops");
             BossSong = content.Load<Song>("Audio\\musicsite.example-bookofthemonkey");
             PlaySong(GameSong);
@@ -298,8 +296,7 @@ namespace Explosive
                     return new PlaceBombGame(this);
                 else if (id.Contains("_bb"))
                 {
-                    bool rnd = id.Contains("_rnd");
-                    return new PlaceBigBombGame(this, rnd);
+                    return new PlaceBigBombGame(this, id.Contains("_rnd"));
                 }
                 else
                     throw new InvalidOperationException("Unknown bonus game.");
@@ -995,8 +992,7 @@ namespace Explosive
                                 {
                                     if (p1.Health > 1)
                                     {
-                                        Texture2D tex;
-                                        tex = GreenMarker;
+                                        Texture2D tex = GreenMarker;
                                         if (p1.Health == 2)
                                             tex = YellowMarker;
                                         else if (p1.Health == 1)
@@ -1074,8 +1070,7 @@ namespace Explosive
 
         public bool PlaySound(string name)
         {
-            Cue c;
-            c = soundBank.GetCue(name);
+            Cue c = soundBank.GetCue(name);
             if (c != null)
             {
                 if (CheckSound(name))
