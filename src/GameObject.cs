@@ -76,7 +76,7 @@ namespace Explosive
         {
             get
             {
-                return base.GetType().Name;
+                return this.GetType().Name;
             }
         }
         public Vector2 Velocity
@@ -176,7 +176,7 @@ namespace Explosive
         /// </summary>
         private Animation CheckNextAnimation(Animation anim)
         {
-            if (anim.Ended && (anim.FlagsMask & Animation.Flags.Loop) == (Animation.Flags)0)
+            if (anim.Ended && (anim.FlagsMask & Animation.Flags.Loop) == Animation.Flags.None)
             {
                 return anim.Next;
             }
@@ -213,34 +213,34 @@ namespace Explosive
             if (this.mainAnimation != null)
             {
                 this.mainAnimation.Update(dt);
-                Animation animation = this.CheckNextAnimation(this.mainAnimation);
-                if (animation != null)
+                Animation next = this.CheckNextAnimation(this.mainAnimation);
+                if (next != null)
                 {
-                    this.SetMainAnimation(animation);
+                    this.SetMainAnimation(next);
                 }
             }
             if (this.eyesAnimation != null)
             {
                 this.eyesAnimation.Update(dt);
-                Animation animation2 = this.CheckNextAnimation(this.eyesAnimation);
-                if (animation2 != null)
+                Animation next = this.CheckNextAnimation(this.eyesAnimation);
+                if (next != null)
                 {
-                    this.SetEyesAnimation(animation2);
+                    this.SetEyesAnimation(next);
                 }
             }
-            foreach (KeyValuePair<string, GameObject.AnimationChannel> current in this.extraChannels)
+            foreach (KeyValuePair<string, GameObject.AnimationChannel> channel in this.extraChannels)
             {
-                Animation anim = current.Value.anim;
+                Animation anim = channel.Value.anim;
                 if (anim != null)
                 {
                     anim.Update(dt);
-                    Animation animation3 = this.CheckNextAnimation(anim);
-                    if (animation3 != null)
+                    Animation next = this.CheckNextAnimation(anim);
+                    if (next != null)
                     {
-                        current.Value.SetAnimation(animation3);
-                        if (animation3 != null)
+                        channel.Value.SetAnimation(next);
+                        if (next != null)
                         {
-                            animation3.Play();
+                            next.Play();
                         }
                     }
                 }
@@ -254,7 +254,7 @@ namespace Explosive
         protected void UpdatePhysics(float dt)
         {
             // Comparing with NaN is always false in IEEE arithmetic, so this check never fires.
-            if (this.velocity.X == 0f / 0f || this.velocity.Y == 0f / 0f)
+            if (this.velocity.X == float.NaN || this.velocity.Y == float.NaN)
             {
                 throw new InvalidOperationException();
             }
@@ -279,14 +279,14 @@ namespace Explosive
             }
             // Map sprite scale combined with this object's own scale; every offset below is
             // multiplied by it.
-            float num = this.al.Map.SpriteScale * this._spriteScaling;
+            float scale = this.al.Map.SpriteScale * this._spriteScaling;
             if (this.mainAnimation != null)
             {
                 Vector2 screenCoords = this.al.Map.GetScreenCoords(this.centre);
                 // Top-left of the current frame on screen, found by subtracting the scaled sprite
                 // offset from the centre.
-                Vector2 position = new Vector2(screenCoords.X - this.mainAnimation.CurrentFrame.SpriteOffset.X * num, screenCoords.Y - this.mainAnimation.CurrentFrame.SpriteOffset.Y * num);
-                this.mainAnimation.Draw(batch, screenCoords, num, this.SpriteColor);
+                Vector2 position = new Vector2(screenCoords.X - this.mainAnimation.CurrentFrame.SpriteOffset.X * scale, screenCoords.Y - this.mainAnimation.CurrentFrame.SpriteOffset.Y * scale);
+                this.mainAnimation.Draw(batch, screenCoords, scale, this.SpriteColor);
                 if (this.eyesAnimation != null)
                 {
                     bool flip = this.mainAnimation.IsFlipped() || this.FlipEyes;
@@ -296,38 +296,38 @@ namespace Explosive
                     {
                         // Mirrors the eye position inside the main frame: X becomes main width
                         // minus eye X minus eye width.
-                        eyesPoint.X = (float)this.mainAnimation.CurrentFrame.Rect.Width - this.mainAnimation.EyesPoint.X - (float)this.eyesAnimation.CurrentFrame.Rect.Width;
+                        eyesPoint.X = this.mainAnimation.CurrentFrame.Rect.Width - this.mainAnimation.EyesPoint.X - this.eyesAnimation.CurrentFrame.Rect.Width;
                     }
-                    this.eyesAnimation.Draw(batch, position + eyesPoint * num, true, num, this.SpriteColor);
+                    this.eyesAnimation.Draw(batch, position + eyesPoint * scale, true, scale, this.SpriteColor);
                 }
-                foreach (KeyValuePair<string, GameObject.AnimationChannel> current in this.extraChannels)
+                foreach (KeyValuePair<string, GameObject.AnimationChannel> channel in this.extraChannels)
                 {
-                    Animation anim = current.Value.anim;
+                    Animation anim = channel.Value.anim;
                     if (anim != null)
                     {
                         bool flipped = this.mainAnimation.IsFlipped();
                         anim.Flip(flipped);
                         // Extra channels are placed from the main anchor plus their own offset and
                         // mirrored like the eyes when flipped.
-                        Vector2 vector = (this.mainAnimation.AnchorPoint + current.Value.anchorOffset) * num;
+                        Vector2 offset = (this.mainAnimation.AnchorPoint + channel.Value.anchorOffset) * scale;
                         if (flipped)
                         {
-                            vector.X = ((float)this.mainAnimation.CurrentFrame.Rect.Width - this.mainAnimation.AnchorPoint.X - current.Value.anchorOffset.X - (float)anim.CurrentFrame.Rect.Width) * num;
+                            offset.X = (this.mainAnimation.CurrentFrame.Rect.Width - this.mainAnimation.AnchorPoint.X - channel.Value.anchorOffset.X - anim.CurrentFrame.Rect.Width) * scale;
                         }
                         // Channels flagged TopLeftRelative are drawn from the computed corner; the
                         // rest are drawn by their own origin.
-                        anim.Draw(batch, position + vector, (anim.FlagsMask & Animation.Flags.TopLeftRelative) != (Animation.Flags)0, num, this.SpriteColor);
+                        anim.Draw(batch, position + offset, (anim.FlagsMask & Animation.Flags.TopLeftRelative) != Animation.Flags.None, scale, this.SpriteColor);
                     }
                 }
                 return;
             }
             if (this.texture != null)
             {
-                Vector2 vector2 = this.al.Map.GetScreenCoords(this.centre);
-                int num2 = (int)((float)this.TextureRect.Width * num);
-                int num3 = (int)((float)this.TextureRect.Height * num);
-                Rectangle destinationRectangle = new Rectangle((int)vector2.X - num2 / 2, (int)vector2.Y - num3 / 2, num2, num3);
-                batch.Draw(this.texture, destinationRectangle, new Rectangle?(this.TextureRect), this.SpriteColor);
+                Vector2 screenCoords = this.al.Map.GetScreenCoords(this.centre);
+                int width = (int)(this.TextureRect.Width * scale);
+                int height = (int)(this.TextureRect.Height * scale);
+                Rectangle destinationRectangle = new Rectangle((int)screenCoords.X - width / 2, (int)screenCoords.Y - height / 2, width, height);
+                batch.Draw(this.texture, destinationRectangle, this.TextureRect, this.SpriteColor);
             }
         }
         public void ApplyGravity(bool mode)
@@ -355,7 +355,7 @@ namespace Explosive
         }
         protected Vector2 CheckVelocity(Vector2 v)
         {
-            if (v.Y == 0f / 0f || v.X == 0f / 0f)
+            if (v.Y == float.NaN || v.X == float.NaN)
             {
                 throw new InvalidOperationException("Invalid velocity!");
             }
