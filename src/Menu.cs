@@ -134,12 +134,12 @@ namespace Explosive
                 Rectangle r1 = new Rectangle((int)(rect.X + (1 - scale) * rect.Width * 0.5f), (int)(rect.Y + (1 - scale) * rect.Height * 0.5f), (int)(rect.Width * scale), (int)(rect.Height * scale));
 
                 // Corner radius is 20% of the height for wide boxes or 10% of the width otherwise.
-                int radius1 = r1.Height < r1.Width ? (int)(r1.Height * ContractionTime) : (int)(r1.Width * MaxBounceRadius);
+                int radius1 = r1.Height < r1.Width ? (int)(r1.Height * 0.2f) : (int)(r1.Width * 0.1f);
                 Hud.DrawRoundedQuad(game.GraphicsDevice, r1, radius1, bgColor);
             }
             else
             {
-                int radius = rect.Height < rect.Width ? (int)(rect.Height * ContractionTime) : (int)(rect.Width * MaxBounceRadius);
+                int radius = rect.Height < rect.Width ? (int)(rect.Height * 0.2f) : (int)(rect.Width * 0.1f);
                 Hud.DrawRoundedQuad(game.GraphicsDevice, rect, radius, bgColor);
             }
 
