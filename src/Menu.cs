@@ -145,20 +145,20 @@ namespace Explosive
 
             batch.Begin();
 
-            Vector2 pos = Hud.GetTextSizePixels(title) * scale;
-            Hud.DrawText(batch, title, new Vector2(rect.Left + (rect.Width - pos.X) * 0.5f, rect.Top + 20), Color.LightYellow, scale);
+            Vector2 size = Hud.GetTextSizePixels(title) * scale;
+            Hud.DrawText(batch, title, new Vector2(rect.Left + (rect.Width - size.X) * 0.5f, rect.Top + 20), Color.LightYellow, scale);
 
-            Vector2 p = new Vector2(rect.Left, rect.Top + pos.Y * 2);
+            Vector2 p = new Vector2(rect.Left, rect.Top + size.Y * 2);
 
             // Highlight colour switches every half second.
             Color hilitColor = (((int)(flashTime * 2) & 1) == 0 ? Color.Yellow : Color.Orange);
 
             for (int i=0; i<items.Count; ++i)
             {
-                pos = Hud.GetTextSizePixels(items[i]) * scale;
-                p.X = rect.Left + (rect.Width - pos.X) * 0.5f;
+                size = Hud.GetTextSizePixels(items[i]) * scale;
+                p.X = rect.Left + (rect.Width - size.X) * 0.5f;
                 Hud.DrawText(batch, items[i], p, (i >= LockedItemsStartIndex ? new Color(150, 150, 150) : (i == hilitedItem ? hilitColor : baseColor)), scale);
-                p.Y += pos.Y * 1.2f;
+                p.Y += size.Y * 1.2f;
             }
 
             batch.End();
