@@ -248,10 +248,10 @@ namespace Explosive
 		}
 		
 		/// <summary>
-		/// Draws a quarter-circle fan of radius pct around o; the signs pick which quadrant the arc
+		/// Draws a quarter-circle fan of the given radius around o; the signs pick which quadrant the arc
 		/// sweeps.
 		/// </summary>
-		static void DrawCorner(GraphicsDevice dev, Vector2 o, float sgnX, float sgnY, int pct, Color color)
+		static void DrawCorner(GraphicsDevice dev, Vector2 o, float sgnX, float sgnY, int radius, Color color)
 		{
 			roundPoints[0] = new VertexPositionColor(MakePoint(o), color);
 			
@@ -259,7 +259,7 @@ namespace Explosive
 			double ang = 0;
 			for(int i=0;i<=div; i++)
 			{
-				roundPoints[i+1] = new VertexPositionColor(MakePoint(o.X+(float)(sgnX*Math.Cos(ang)*pct), o.Y+(float)(sgnY*Math.Sin(ang)*pct)), color);
+				roundPoints[i+1] = new VertexPositionColor(MakePoint(o.X+(float)(sgnX*Math.Cos(ang)*radius), o.Y+(float)(sgnY*Math.Sin(ang)*radius)), color);
 				ang+=(Math.PI*0.5)/div;
 			}
 			
@@ -287,19 +287,19 @@ namespace Explosive
 		}
 		
 		/// <summary>
-		/// Built from a full-width middle band, top and bottom strips inset by pct, and four corner
-		/// fans; pct should not exceed half the width or height.
+		/// Built from a full-width middle band, top and bottom strips inset by radius, and four corner
+		/// fans; radius should not exceed half the width or height.
 		/// </summary>
-		public static void DrawRoundedQuad(GraphicsDevice dev, Rectangle rect, int pct, Color color)
+		public static void DrawRoundedQuad(GraphicsDevice dev, Rectangle rect, int radius, Color color)
 		{
-			DrawQuad(dev, new Rectangle(rect.X, rect.Y+pct, rect.Width, rect.Height-pct*2), color);
-			DrawQuad(dev, new Rectangle(rect.X+pct, rect.Y, rect.Width-pct*2, pct), color);
-			DrawQuad(dev, new Rectangle(rect.X+pct, rect.Y+rect.Height-pct, rect.Width-pct*2, pct), color);
+			DrawQuad(dev, new Rectangle(rect.X, rect.Y+radius, rect.Width, rect.Height-radius*2), color);
+			DrawQuad(dev, new Rectangle(rect.X+radius, rect.Y, rect.Width-radius*2, radius), color);
+			DrawQuad(dev, new Rectangle(rect.X+radius, rect.Y+rect.Height-radius, rect.Width-radius*2, radius), color);
 			
-			DrawCorner(dev, new Vector2(rect.X+pct, rect.Y+pct),-1, -1, pct, color);
-			DrawCorner(dev, new Vector2(rect.X+rect.Width-pct, rect.Y+pct),1, -1, pct, color);
-			DrawCorner(dev, new Vector2(rect.X+pct, rect.Y+rect.Height-pct),-1, 1, pct, color);
-			DrawCorner(dev, new Vector2(rect.X+rect.Width-pct, rect.Y+rect.Height-pct),1, 1, pct, color);
+			DrawCorner(dev, new Vector2(rect.X+radius, rect.Y+radius),-1, -1, radius, color);
+			DrawCorner(dev, new Vector2(rect.X+rect.Width-radius, rect.Y+radius),1, -1, radius, color);
+			DrawCorner(dev, new Vector2(rect.X+radius, rect.Y+rect.Height-radius),-1, 1, radius, color);
+			DrawCorner(dev, new Vector2(rect.X+rect.Width-radius, rect.Y+rect.Height-radius),1, 1, radius, color);
 			
 		}
 			
