@@ -19,18 +19,18 @@ namespace Explosive
         Bomb bomb;
         Vector2 explPos;
         int nExpl = 0;
+        LevelTarget arrow;
         LevelTarget target;
-        LevelTarget target1;
 
         public PlaceBombGame(Game1 g) : base(g)
         {
             var pos = game.Map.exitPosition + new Vector2(0, 1);
 
-            target = new LevelTarget(game, pos, LevelTarget.Shape.DownArrow);
+            arrow = new LevelTarget(game, pos, LevelTarget.Shape.DownArrow);
+            game.AddObject(arrow);
+            target = new LevelTarget(game, game.Map.exitPosition, LevelTarget.Shape.Target);
+            target.Scale = 0.75f;
             game.AddObject(target);
-            target1 = new LevelTarget(game, game.Map.exitPosition, LevelTarget.Shape.Target);
-            target1.Scale = 0.75f;
-            game.AddObject(target1);
 
             Timer = 10;
             TimerOffset = new Vector2(-0.3f, 3.5f);
@@ -98,8 +98,8 @@ namespace Explosive
         {
             base.Win();
 
+            game.RemoveObject(arrow);
             game.RemoveObject(target);
-            game.RemoveObject(target1);
         }
 
         protected override void Fail()
