@@ -93,11 +93,11 @@ namespace Explosive
             if (device == null) return;
             if (!device.IsConnected) return;
 
-            IAsyncResult ardContainer = device.BeginOpenContainer("Cataboom", null, null);
-            ardContainer.AsyncWaitHandle.WaitOne();
+            IAsyncResult result = device.BeginOpenContainer("Cataboom", null, null);
+            result.AsyncWaitHandle.WaitOne();
 
-            StorageContainer container = device.EndOpenContainer(ardContainer);
-            ardContainer.AsyncWaitHandle.Close();
+            StorageContainer container = device.EndOpenContainer(result);
+            result.AsyncWaitHandle.Close();
 
             try
             {
@@ -136,13 +136,13 @@ namespace Explosive
                 string name = reader.ReadString();
                 long score = reader.ReadInt64();
 
-                string starLevel = reader.ReadString();
+                string startLevel = reader.ReadString();
                 string endLevel = reader.ReadString();
 
                 // The date is stored as DateTime ticks.
                 long date = reader.ReadInt64();
 
-                loaded.Add(new Entry(name, score, starLevel, endLevel, new DateTime(date)));
+                loaded.Add(new Entry(name, score, startLevel, endLevel, new DateTime(date)));
             }
             // Replaced only once every entry has been read, so a cut-short file leaves the table
             // as it was.
@@ -162,11 +162,11 @@ namespace Explosive
             if (device == null) return;
             if (!device.IsConnected) return;
 
-            IAsyncResult ardContainer = device.BeginOpenContainer("Cataboom", null, null);
-            ardContainer.AsyncWaitHandle.WaitOne();
+            IAsyncResult result = device.BeginOpenContainer("Cataboom", null, null);
+            result.AsyncWaitHandle.WaitOne();
 
-            StorageContainer container = device.EndOpenContainer(ardContainer);
-            ardContainer.AsyncWaitHandle.Close();
+            StorageContainer container = device.EndOpenContainer(result);
+            result.AsyncWaitHandle.Close();
 
             try
             {
