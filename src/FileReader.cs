@@ -23,9 +23,9 @@ namespace Explosive {
 
     public FileReader(string name, char[] separators) {
       StreamReader streamReader = new StreamReader(name);
-      string end = streamReader.ReadToEnd();
+      string text = streamReader.ReadToEnd();
       streamReader.Close();
-      this.tokens = end.Split(separators);
+      this.tokens = text.Split(separators);
     }
 
     public FileReader(string name)
