@@ -21,10 +21,8 @@ namespace Explosive
 		{
 			Video.graphics = graphics;
 
-			int dw = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Width;
-			int dh = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Height;
-			DesktopWidth = dw;
-			DesktopHeight = dh; 
+			DesktopWidth = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Width;
+			DesktopHeight = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Height;
 
 			// Size of Draw Area
 			graphics.PreferredBackBufferWidth = 1920;
