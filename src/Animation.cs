@@ -244,12 +244,12 @@ namespace Explosive
                 {
                     // Index i converts to in-rect coordinates: with width 20, i=45 gives (5, 2).
                     frame.AnchorPoint = new Vector2(
-                                (float)(i % frame.Rect.Width),
-                                (float)(i / frame.Rect.Width));
+                                i % frame.Rect.Width,
+                                i / frame.Rect.Width);
 
                     frame.EyesPoint = new Vector2(
-                                (float)(i % frame.Rect.Width) + x,
-                                (float)(i / frame.Rect.Width) + y);
+                                i % frame.Rect.Width + x,
+                                i / frame.Rect.Width + y);
 
                     return;
                 }

@@ -220,7 +220,7 @@ namespace Explosive {
                 expansionFactor = expansionFactor * expansionFactor; //(1-x)^2
             }
             else {
-                expansionFactor = 1f + bounceRadius*(float) System.Math.Sin((double)bounceAngle);
+                expansionFactor = 1f + bounceRadius*(float) System.Math.Sin(bounceAngle);
 
                 // The jingle plays once, on the first bounce-phase draw, and only for tune numbers
                 // 1 to 4.

@@ -49,7 +49,7 @@ namespace Explosive
             demoMoves.Clear();
             tick = 0;
             foreach (byte b in ddata.inputs)
-                demoMoves.Add((int)b);
+                demoMoves.Add(b);
             // Requires at least one input byte; an empty recording throws here.
             currentInputMask = demoMoves[0];
         }

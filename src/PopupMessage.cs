@@ -67,7 +67,7 @@ namespace Explosive {
             else {
                 // bounceAngle and bounceRadius are never advanced here, so the middle phase stays
                 // at scale 1.
-                expansionFactor = 1f + bounceRadius*(float) System.Math.Sin((double)bounceAngle);
+                expansionFactor = 1f + bounceRadius*(float) System.Math.Sin(bounceAngle);
             }
             game.Map.DrawSprite(batch, texture, Centre, texRect, Color.White, 0f, expansionFactor);
         }
