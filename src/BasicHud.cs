@@ -167,11 +167,11 @@ namespace Explosive
 			// scale the jackpot
 			if (jackpotScale > 1)
 			{
-				Vector2 ss = Hud.GetTextSizePixels(jackpotString);
+				Vector2 size = Hud.GetTextSizePixels(jackpotString);
 				// Only the growth beyond 1x is kept, so half of it can shift the text up and left.
 				// This keeps the enlarged jackpot centred on its normal position.
-				ss *= (jackpotScale - 1);
-				Hud.DrawText(batch, jackpotString, new Vector2(1200 - ss.X*0.5f, 990 - ss.Y*0.5f), Color.White, jackpotScale);
+				size *= (jackpotScale - 1);
+				Hud.DrawText(batch, jackpotString, new Vector2(1200 - size.X*0.5f, 990 - size.Y*0.5f), Color.White, jackpotScale);
 			}
 			else
 			{
