@@ -10,7 +10,7 @@ namespace ContentTool
     // README.md); the effects come from EffectWriter.
     static class Program
     {
-        const int F = 64;
+        const int FrameSize = 64;
 
         static string root;
         static int textureCount;
@@ -149,7 +149,7 @@ namespace ContentTool
 
         static void Strip(string dir, int frames, params string[] names)
         {
-            Box(dir, frames * F, F, names);
+            Box(dir, frames * FrameSize, FrameSize, names);
         }
 
         // Colours are packed as in SurfaceFormat.Color: bytes R, G, B, A in memory, i.e. 0xAABBGGRR.
